@@ -1,0 +1,16 @@
+using SimsEntityModel;
+using UnityEngine;
+using SimsNetwork;
+
+namespace AssemblyCSharp
+{
+	/// <summary>
+	/// Has no behaviour; the constructor is empty.
+	/// </summary>
+	public class CoolGuyFollowerHelper
+	{
+		public CoolGuyFollowerHelper ()
+		{
+		}
+	}
+}

@@ -1,0 +1,37 @@
+/// <summary>
+/// Null is an ordinary member at 30, not a null reference; default is Tap.
+/// </summary>
+public enum AudioClipAction
+{
+	Tap = 0,
+	Attack = 1,
+	Attack2 = 2,
+	Plant = 3,
+	Hurt = 4,
+	Die = 5,
+	Place = 6,
+	Train = 7,
+	Move = 8,
+	Upgrade = 9,
+	Finish = 10,
+	Invalid = 11,
+	Activate = 12,
+	SmallPulse = 13,
+	LargePulse = 14,
+	ThrowSpear = 15,
+	ShootGun = 16,
+	Work = 17,
+	Clear = 18,
+	GatherGold = 19,
+	GatherFood = 20,
+	GatherOil = 21,
+	Celebrate = 22,
+	WonderStage1 = 23,
+	WonderStage2 = 24,
+	WonderStage3 = 25,
+	WonderStage4 = 26,
+	WonderStage5 = 27,
+	Heal = 28,
+	OnFire = 29,
+	Null = 30,
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Receives one ServerTransportData and returns nothing to the sender.
+/// </summary>
+public delegate void DataTransferCallback(ServerTransportData data);

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class GiftSlotController : MonoBehaviour {
+   
+	void Start () {
+	}
+
+	void Update () {	
+	}
+}

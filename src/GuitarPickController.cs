@@ -1,0 +1,317 @@
+using System;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+/// <summary>
+/// Tappable marker over a building: a tap either harvests, reports why harvesting is blocked, or
+/// selects the building.
+/// </summary>
+public class GuitarPickController : MonoBehaviour
+{
+	public GuitarPick.Icon icon;
+
+	private EntityController m_ecPickIsAttachedTo;
+
+	[SerializeField]
+	private GameObject m_enabledBackground;
+
+	[SerializeField]
+	private GameObject m_disabledBackground;
+
+	[SerializeField]
+	private UILabel m_shieldLabel;
+
+	public GameObject EnabledBackground
+	{
+		get
+		{
+			return this.m_enabledBackground;
+		}
+	}
+
+	public GameObject DisabledBackground
+	{
+		get
+		{
+			return this.m_disabledBackground;
+		}
+	}
+
+	public UILabel ShieldLabel
+	{
+		get
+		{
+			return this.m_shieldLabel;
+		}
+	}
+
+	/// <summary>
+	/// Only rebinds the target; unlike Init, it neither clears the label nor adds a click handler.
+	/// </summary>
+	public void AttachToEntity(EntityController attachedTo)
+	{
+		this.m_ecPickIsAttachedTo = attachedTo;
+	}
+
+	/// <summary>
+	/// Call once per instance, because each call adds another onClick handler and a tap would then
+	/// run several times.
+	/// </summary>
+	public void Init(EntityController ecPickIsAttachedTo)
+	{
+		this.m_ecPickIsAttachedTo = ecPickIsAttachedTo;
+		if (this.ShieldLabel != null)
+		{
+			this.ShieldLabel.text = string.Empty;
+		}
+		UIEventListener.Get(base.gameObject).onClick += delegate(GameObject go)
+		{
+			using (new ScopeProfiler("GuitarPickController.OnClick", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
+			{
+				// Both checks run on every branch, so ShouldHarvestOnTap and CanHarvest must have
+				// no side effects.
+				if (this.m_ecPickIsAttachedTo.ShouldHarvestOnTap() && this.m_ecPickIsAttachedTo.CanHarvest())
+				{
+					DBG.AddEventHistory("guitar_pick_click: " + this.m_ecPickIsAttachedTo.name);
+					this.m_ecPickIsAttachedTo.DoHarvest();
+				}
+				else if (this.m_ecPickIsAttachedTo.ShouldHarvestOnTap() && !this.m_ecPickIsAttachedTo.CanHarvest())
+				{
+					// Harvest is blocked. Troops get an over-cap bubble, while UNKNOWN resource
+					// types fall through with no feedback.
+					TagEnum tagEnum = this.m_ecPickIsAttachedTo.GetHarvestResourceType();
+					if (tagEnum == TagEnum.TROOPS)
+					{
+						this.m_ecPickIsAttachedTo.AddBubbleText(Main.GetInstance().miscMessagesMgr.GetWithLoc("troop_over_cap"));
+					}
+					else if (tagEnum != TagEnum.UNKNOWN)
+					{
+						// The tutorial for a full food or gold store runs only while
+						// STAT_FTUE_RESOURCES is below 1. The stat is raised right after, so the
+						// tutorial plays once.
+						if (this.m_ecPickIsAttachedTo.pm.GetTotalStat(TagEnum.STAT_FTUE_RESOURCES) < 1)
+						{
+							if (tagEnum == TagEnum.FOOD)
+							{
+								RailsMgr.Instance.Go("food_cap", true);
+								this.m_ecPickIsAttachedTo.pm.SimAdd(TagEnum.STAT_FTUE_RESOURCES, 1);
+							}
+							else if (tagEnum == TagEnum.GOLD)
+							{
+								RailsMgr.Instance.Go("gold_cap", true);
+								this.m_ecPickIsAttachedTo.pm.SimAdd(TagEnum.STAT_FTUE_RESOURCES, 1);
+							}
+						}
+						this.m_ecPickIsAttachedTo.SetHideDisabledPick(true);
+						// With nothing available, the player is told there is nothing to collect;
+						// otherwise the global storage limit is the cause.
+						if (TollMgr.instance.GetResourceAvailable() < 1)
+						{
+							GlobalMessage.Add(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("harvest_nothing_collect"), UIMarkup.GetResourceTextIcon(this.m_ecPickIsAttachedTo.GetHarvestResourceType())));
+						}
+						else
+						{
+							GlobalMessage.Add(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_resource_limit"), UIMarkup.GetResourceTextIcon(this.m_ecPickIsAttachedTo.GetHarvestResourceType())));
+						}
+					}
+				}
+				else
+				{
+					// Buildings that don't harvest on tap are selected, after any current
+					// selection is cleared.
+					Main.GetInstance().inputHandler.DoUnselect(false);
+					Main.GetInstance().inputHandler.DoSelect(this.m_ecPickIsAttachedTo, false);
+				}
+			}
+		};
+	}
+
+	public static GuitarPickController InstantiateGuitarPick(EntityController entityController, GuitarPick.Icon icon)
+	{
+		UIPrefabFactory uIPrefabFactory = WinMgr.GetInstance().uiPrefabs;
+		GameObject gameObject;
+		switch (icon)
+		{
+		case GuitarPick.Icon.Gold:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.goldGuitarPick);
+			break;
+		case GuitarPick.Icon.Food:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.foodGuitarPick);
+			break;
+		case GuitarPick.Icon.Oil:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.oilGuitarPick);
+			break;
+		case GuitarPick.Icon.Battle:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.battleGuitarPick);
+			break;
+		case GuitarPick.Icon.Treasure:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.treasureGuitarPick);
+			break;
+		case GuitarPick.Icon.Colosseum:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.colosseumGuitarPick);
+			break;
+		case GuitarPick.Icon.Terracotta:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.terracottaGuitarPick);
+			break;
+		case GuitarPick.Icon.Age:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.ageGuitarPick);
+			break;
+		case GuitarPick.Icon.Expansion:
+			// Expansion reuses the clear prefab, and League uses the boat prefab.
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.clearGuitarPick);
+			break;
+		case GuitarPick.Icon.FTUE:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.FTUEGuitarPick);
+			break;
+		case GuitarPick.Icon.Armory:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.armoryGuitarPick);
+			break;
+		case GuitarPick.Icon.University:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.universityGuitarPick);
+			break;
+		case GuitarPick.Icon.Library:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.libraryGuitarPick);
+			break;
+		case GuitarPick.Icon.Emissary:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.emissaryGuitarPick);
+			break;
+		case GuitarPick.Icon.League:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.boatGuitarPick);
+			break;
+		case GuitarPick.Icon.Mercenary:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.mercenaryGuitarPick);
+			break;
+		case GuitarPick.Icon.RearmTrap:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.rearmTrapGuitarPick);
+			break;
+		case GuitarPick.Icon.Brandenburg:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.brandenburgGuitarPick);
+			break;
+		case GuitarPick.Icon.Vault:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.vaultGuitarPick);
+			break;
+		case GuitarPick.Icon.Event_Ninja_Camp:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.ninjaCampGuitarPick);
+			break;
+		case GuitarPick.Icon.Event_Present_Workshop:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.GiftGuitarPick);
+			break;
+		case GuitarPick.Icon.Event_Genghiskhan_Building:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.GenghisGuitarPick);
+			break;
+		case GuitarPick.Icon.Event_French_Consulate:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.VoltigeurGuitarPick);
+			break;
+		case GuitarPick.Icon.Expedition:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.expeditionGuitarPick);
+			break;
+		case GuitarPick.Icon.Event_Zulu_Camp:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.ZuluGuitarPick);
+			break;
+		case GuitarPick.Icon.Event_Night_Witch:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.NightWitchGuitarPick);
+			break;
+		case GuitarPick.Icon.AssignedGeneral:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.assignedGeneral);
+			break;
+		case GuitarPick.Icon.Loot:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.lootGuitarPick);
+			break;
+		case GuitarPick.Icon.Hourglass:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.hourglassGuitarPick);
+			break;
+		case GuitarPick.Icon.Mysterious_Fragment:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.mysteriousFragmentGuitarPick);
+			break;
+		case GuitarPick.Icon.Museum_Artifact_Upgrade:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.museumArtifactGuitarPick);
+			break;
+		case GuitarPick.Icon.Crown:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.crownGuitarPick);
+			break;
+		case GuitarPick.Icon.New_Treasure_Pass:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.newCrownPassGuitarPick);
+			break;
+		case GuitarPick.Icon.Marco_Polo:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.marcoPoloGuitarPick);
+			break;
+		case GuitarPick.Icon.Treasure_Pass:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.treasurePassGuitarPick);
+			break;
+		case GuitarPick.Icon.Video:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.videoGuitarPick);
+			break;
+		case GuitarPick.Icon.Speed_Up:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.speedUpGuitarPick);
+			break;
+		case GuitarPick.Icon.Rubies:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.rubiesGuitarPick);
+			break;
+		case GuitarPick.Icon.Satellites:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.satellitesGuitarPick);
+			break;
+		case GuitarPick.Icon.Lotus_Temple:
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.lotusTempleGuitarPick);
+			break;
+		// Reached only by casts to values outside the enum.
+		default:
+			throw new ArgumentOutOfRangeException("icon");
+		}
+		// The prefab must carry a GuitarPickController, or this returns null and the next line
+		// throws.
+		GuitarPickController component = gameObject.GetComponent<GuitarPickController>();
+		component.icon = icon;
+		component.Init(entityController);
+		return component;
+	}
+
+	/// <summary>
+	/// Skips SetActive when the state already matches, so only real changes touch the objects.
+	/// </summary>
+	public void ShowEnabledBackground()
+	{
+		if (this.m_enabledBackground.activeSelf && !this.m_disabledBackground.activeSelf)
+		{
+			return;
+		}
+		this.m_enabledBackground.SetActive(true);
+		this.m_disabledBackground.SetActive(false);
+	}
+
+	public void ShowDisabledBackground()
+	{
+		if (!this.m_enabledBackground.activeSelf && this.m_disabledBackground.activeSelf)
+		{
+			return;
+		}
+		this.m_enabledBackground.SetActive(false);
+		this.m_disabledBackground.SetActive(true);
+	}
+
+	public void SetIcon(string icon)
+	{
+		// Each prefab needs a child named IconSprite with a UISprite.
+		UISprite uISprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
+		uISprite.SetUISpriteNameUsingXmlId(icon, false);
+	}
+
+	public void SetGeneralIcon(string icon)
+	{
+		UISprite uISprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
+		uISprite.SetUISpriteNameUsingXmlId(icon, false);
+		// General icons are scaled to 75% of pixel-perfect size and league icons to 60%.
+		WinMgr.MakePixelPerfectTimesPercent(uISprite, 0.75f);
+	}
+
+	public void SetShieldLabel(string message)
+	{
+		this.ShieldLabel.text = message;
+	}
+
+	public void SetLeagueIcon(string icon)
+	{
+		UISprite uISprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
+		uISprite.SetUISpriteNameUsingXmlId(icon, false);
+		WinMgr.MakePixelPerfectTimesPercent(uISprite, 0.6f);
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Two calls: Start once and Update repeatedly.
+/// </summary>
+public interface ISequence
+{
+	void Start();
+	void Update();
+}
