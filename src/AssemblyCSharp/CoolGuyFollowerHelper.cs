@@ -1,6 +1,4 @@
-using SimsEntityModel;
 using UnityEngine;
-using SimsNetwork;
 
 namespace AssemblyCSharp
 {
