@@ -140,6 +140,25 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// The components of type T on active objects, in the order the objects were made.
+		/// </summary>
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			var found = new List<T>();
+			foreach (GameObject go in Engine.Objects)
+			{
+				if (!go.activeInHierarchy)
+					continue;
+				foreach (Component component in go.m_components)
+				{
+					if (component is T match)
+						found.Add(match);
+				}
+			}
+			return found.ToArray();
+		}
+
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? ((Component)target).gameObject;

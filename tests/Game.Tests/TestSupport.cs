@@ -7,6 +7,32 @@ using Xunit;
 // The engine stand-in is one static world, as the engine is: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+public static class Frames
+{
+	/// <summary>
+	/// Steps frames of 1/30 s until the condition holds, giving other threads real time between
+	/// frames; false when the real time runs out first.
+	/// </summary>
+	public static bool RunUntil(Func<bool> condition, double realSeconds = 10)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > realSeconds)
+				return false;
+			Engine.Step(1f / 30f);
+			System.Threading.Thread.Sleep(2);
+		}
+		return true;
+	}
+
+	public static void Run(float seconds)
+	{
+		for (float end = Time.time + seconds; Time.time < end - 0.001f;)
+			Engine.Step(1f / 30f);
+	}
+}
+
 /// <summary>
 /// Collects the log lines written while it is open.
 /// </summary>
