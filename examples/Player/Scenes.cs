@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -8,9 +9,30 @@ public static class Scenes
 {
 	public static void Register()
 	{
-		Engine.RegisterScene("boot", () => { });
+		Engine.RegisterScene("boot", Boot);
 		Engine.RegisterScene("main", MainScene);
 		Engine.RegisterScene("http", Http);
+	}
+
+	/// <summary>
+	/// The boot screen: the expansion-file checker with its progress label and bar.
+	/// </summary>
+	public static void Boot()
+	{
+		var checker = new GameObject("OBBChecker");
+		UILabel label = Child(checker, "progressLabel").AddComponent<UILabel>();
+		UISlider bar = Child(checker, "progressBar").AddComponent<UISlider>();
+		OBBChecker obbChecker = checker.AddComponent<OBBChecker>();
+		Serialize(obbChecker, "progressLabel", label);
+		Serialize(obbChecker, "progressBar", bar);
+	}
+
+	/// <summary>
+	/// Sets a [SerializeField] field, as the scene file's data does.
+	/// </summary>
+	static void Serialize(object component, string field, object value)
+	{
+		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
 	}
 
 	/// <summary>

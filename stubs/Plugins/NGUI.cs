@@ -72,3 +72,8 @@ public class UIEventListener : MonoBehaviour
 		return listener != null ? listener : go.AddComponent<UIEventListener>();
 	}
 }
+
+public class UISlider : UIWidget
+{
+	public float value;
+}

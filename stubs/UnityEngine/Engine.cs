@@ -3,6 +3,8 @@
 // Start, Update, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, then a pending LoadLevel.
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
 
 namespace UnityEngine
@@ -26,6 +28,19 @@ namespace UnityEngine
 		{
 			string value = Environment.GetEnvironmentVariable(name);
 			return string.IsNullOrEmpty(value) ? fallback : value;
+		}
+
+		/// <summary>
+		/// An HTTP client for the engine's and the plug-ins' downloads: through the proxy that the
+		/// standard HTTP_PROXY setting names (read now), and with redirects left to the caller.
+		/// </summary>
+		public static HttpClient NewHttpClient()
+		{
+			string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY") ?? Environment.GetEnvironmentVariable("http_proxy");
+			var handler = new HttpClientHandler { AllowAutoRedirect = false, UseProxy = !string.IsNullOrEmpty(proxy) };
+			if (handler.UseProxy)
+				handler.Proxy = new WebProxy(proxy);
+			return new HttpClient(handler);
 		}
 
 		public static IReadOnlyList<GameObject> Objects

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -116,11 +115,7 @@ namespace HTTP
 
 		async Task Exchange()
 		{
-			string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY") ?? Environment.GetEnvironmentVariable("http_proxy");
-			var handler = new HttpClientHandler { AllowAutoRedirect = false, UseProxy = !string.IsNullOrEmpty(proxy) };
-			if (handler.UseProxy)
-				handler.Proxy = new WebProxy(proxy);
-			using (var client = new HttpClient(handler))
+			using (HttpClient client = Engine.NewHttpClient())
 			using (var message = new HttpRequestMessage(new HttpMethod(method.ToUpperInvariant()), uri))
 			{
 				if (Bytes != null)
