@@ -5,4 +5,5 @@ public enum TagEnum
 {
 	DEFAULT,
 	GEMS,
+	ui_click,
 }

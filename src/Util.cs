@@ -17,6 +17,32 @@ public static class Util
 	private const float WORLD_ZOOM_SECONDS = 0.5f;
 
 	/// <summary>
+	/// Calls the action on the transform and on every transform below it.
+	/// </summary>
+	public static void ApplyToHierarchy(Transform root, Action<Transform> action)
+	{
+		action(root);
+		for (int i = 0; i < root.childCount; i++)
+		{
+			ApplyToHierarchy(root.GetChild(i), action);
+		}
+	}
+
+	/// <summary>
+	/// Sets the brightness of the object's material colour (1 is full brightness), keeping its
+	/// alpha; an object with no renderer is left as it is.
+	/// </summary>
+	public static void ChangeBrightness(GameObject go, float brightness)
+	{
+		Renderer renderer = go.GetComponent<Renderer>();
+		if (renderer != null)
+		{
+			Material material = renderer.material;
+			material.color = new Color(brightness, brightness, brightness, material.color.a);
+		}
+	}
+
+	/// <summary>
 	/// Runs the action after the given seconds, on the owner's coroutines (so not if the owner's
 	/// object is deactivated first), and only if the condition, when there is one, still holds.
 	/// </summary>

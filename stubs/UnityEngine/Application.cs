@@ -1,7 +1,9 @@
-// Stand-in for Unity's Application, Screen, Time, Debug and Resources. Settings of the player
+// Stand-in for Unity's Application, Screen, Time, Debug, Resources and PlayerPrefs. Settings of the player
 // (data path, language, platform) come from environment variables, read through Engine.Setting.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -174,11 +176,62 @@ namespace UnityEngine
 				Object asset = null;
 				if (typeof(T) == typeof(TextAsset))
 					asset = new TextAsset(File.ReadAllText(file));
+				else if (typeof(T) == typeof(AudioClip))
+					asset = new AudioClip();
 				if (asset != null)
 					asset.name = Path.GetFileName(path);
 				return asset as T;
 			}
 			return null;
+		}
+	}
+}
+
+namespace UnityEngine
+{
+	/// <summary>
+	/// Kept in PlayerPrefs.json under persistentDataPath, written at each change.
+	/// </summary>
+	public static class PlayerPrefs
+	{
+		static string File
+		{
+			get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); }
+		}
+
+		static Dictionary<string, string> Read()
+		{
+			return System.IO.File.Exists(File) ? JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(File)) : new Dictionary<string, string>();
+		}
+
+		static void Write(Dictionary<string, string> prefs)
+		{
+			System.IO.File.WriteAllText(File, JsonSerializer.Serialize(prefs));
+		}
+
+		public static bool HasKey(string key)
+		{
+			return Read().ContainsKey(key);
+		}
+
+		public static string GetString(string key)
+		{
+			string value;
+			return Read().TryGetValue(key, out value) ? value : "";
+		}
+
+		public static void SetString(string key, string value)
+		{
+			Dictionary<string, string> prefs = Read();
+			prefs[key] = value;
+			Write(prefs);
+		}
+
+		public static void DeleteKey(string key)
+		{
+			Dictionary<string, string> prefs = Read();
+			prefs.Remove(key);
+			Write(prefs);
 		}
 	}
 }
