@@ -390,9 +390,12 @@ namespace UnityEngine
 				StopAllCoroutines();
 		}
 
+		/// <summary>
+		/// Disabling a script leaves its coroutines running, as in the engine; deactivating its
+		/// object (Refresh) or destroying it stops them.
+		/// </summary>
 		internal void Disable()
 		{
-			StopAllCoroutines();
 			if (!m_live)
 				return;
 			m_live = false;
