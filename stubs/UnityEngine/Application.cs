@@ -1,5 +1,6 @@
-// Stand-in for Unity's Application, Screen, Time, Debug, Resources and PlayerPrefs. Settings of the player
-// (data path, language, platform) come from environment variables, read through Engine.Setting.
+// Stand-in for Unity's Application, Screen, Time, Debug, Resources (text, audio clips, blank prefabs) and
+// PlayerPrefs. Settings of the player (data path, language, platform) come from environment variables,
+// read through Engine.Setting.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -162,7 +163,8 @@ namespace UnityEngine
 	{
 		/// <summary>
 		/// Loads the file at path (no extension) under the program's Resources folder; null when
-		/// there is none or the type is not one this stand-in reads.
+		/// there is none or the type is not one this stand-in reads. A .prefab file loads as a blank
+		/// GameObject (the file is not read); being an asset, it is no object of the scene.
 		/// </summary>
 		public static T Load<T>(string path) where T : Object
 		{
@@ -178,6 +180,12 @@ namespace UnityEngine
 					asset = new TextAsset(File.ReadAllText(file));
 				else if (typeof(T) == typeof(AudioClip))
 					asset = new AudioClip();
+				else if (typeof(T) == typeof(GameObject) && Path.GetExtension(file) == ".prefab")
+				{
+					var prefab = new GameObject();
+					Engine.Unregister(prefab);
+					asset = prefab;
+				}
 				if (asset != null)
 					asset.name = Path.GetFileName(path);
 				return asset as T;

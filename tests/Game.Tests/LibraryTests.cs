@@ -170,11 +170,25 @@ public class LibraryTests
 
 		var effect = new EffectModel();
 		effect.Init(Xml("<effect name='fire'><particle sizeMin='0' sizeMax='1.5' path='fx/small.prefab'/><particle sizeMin='1.5' sizeMax='3' path='fx/big'/></effect>").DocumentElement);
-		using (var log = new LogCapture())
+		string fx = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "fx");
+		Directory.CreateDirectory(fx);
+		File.WriteAllText(System.IO.Path.Combine(fx, "small.prefab"), "");
+		try
 		{
-			Assert.Null(effect.GetParticle(2f));
-			Assert.Null(effect.GetParticle(5f));
-			Assert.Equal(1, log.Count(LogType.Error, "Failed to load particle prefab fx/big.prefab"));
+			using (var log = new LogCapture())
+			{
+				GameObject particle = effect.GetParticle(1f);
+				Assert.Equal("small", particle?.name);
+				Assert.Same(particle, effect.GetParticle(0f));
+				Assert.Null(effect.GetParticle(2f));
+				Assert.Null(effect.GetParticle(5f));
+				Assert.Equal(1, log.Count(LogType.Error, "Failed to load particle prefab"));
+				Assert.Equal(1, log.Count(LogType.Error, "Failed to load particle prefab fx/big.prefab"));
+			}
+		}
+		finally
+		{
+			Directory.Delete(fx, true);
 		}
 	}
 
