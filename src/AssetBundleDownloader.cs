@@ -259,6 +259,7 @@ public static class AssetBundleDownloader {
 			catch(System.Exception ex) {
 				DBG.Log("Unable to delete " + LOCAL_ASSET_BUNDLE_WITH_DEVICE_COMPRESSION_PATH + "\n\n" + ex, DBG.LogSeverity.ERROR);
 				onFailure(Error.FAILED_TO_NUKE_ASSET_BUNDLES, ex);
+				return;
 			}
 		}
 		
@@ -380,8 +381,16 @@ public static class AssetBundleDownloader {
 				} // scope2
 			}; // backgroundWork
 			
-			// A background thread does not keep the process alive on quit.
-			Thread backgroundThread = new Thread(() => backgroundWork())
+			// A background thread does not keep the process alive on quit. An exception inside the
+			// work is reported through onFailure, as one before the thread starts is.
+			Thread backgroundThread = new Thread(() => {
+				try {
+					backgroundWork();
+				}
+				catch (System.Exception e) {
+					onFailure(Error.UNKNOWN, e);
+				}
+			})
 			{
 				IsBackground = true
 			};
@@ -934,7 +943,14 @@ public static class AssetBundleDownloader {
 				AssetBundleCache.Validate(bundle);
 				AssetBundleCache.Save();
 				
-				File.Delete(currentPath);
+				// The cache now points at the verified file, so a failure to delete the old one
+				// must not fall through to deleting the new one.
+				try {
+					File.Delete(currentPath);
+				}
+				catch {
+					DBG.Log("[Bundles] File error while deleting the old bundle " + currentPath, DBG.LogSeverity.ERROR);
+				}
 				
 				return true;
 			}
@@ -1119,8 +1135,15 @@ public static class AssetBundleDownloader {
 	// Upgrade all bundles, executing over multiple frames
 	private static System.Collections.IEnumerator UpgradeAllBundlesCoroutine() {
 		while (BundlesToUpgrade.Count > 0) {
-			bool success = UpgradeBundle(true);
-			// Counted for failures too, so the wait loop in UpgradeAllBundles always ends.
+			bool success = false;
+			// Counted for failures and exceptions too, so the wait loop in UpgradeAllBundles always
+			// ends.
+			try {
+				success = UpgradeBundle(true);
+			}
+			catch (System.Exception ex) {
+				DBG.Log("[Bundles] Exception while upgrading a bundle: " + ex, DBG.LogSeverity.ERROR);
+			}
 			progress++;
 			yield return null;
 		}

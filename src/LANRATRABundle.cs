@@ -258,12 +258,8 @@ public class LANRATRATextureAsset : LANRATRAAsset
             return false;
         }
 
-        // Check to see if there is a buffer the same size as the data in the cache.
-        if (BufferCache.ContainsKey(dataSize))
-            Data = BufferCache[dataSize].Target as byte[];
-
-        // No buffer in the cache? Load from disk, and place
-        // in the cache.
+        // A cached buffer of the same size may still hold a live texture's pixels, so a new
+        // texture never takes one from the cache: it loads into an array of its own.
         if (Data == null)
         {
             Data = reader.ReadBytes(dataSize);

@@ -218,10 +218,11 @@ public class OBBChecker : MonoBehaviour
 
 			// save the file out
 			string obbName = string.Format("{0}/main.{1}.{2}.obb", expansionPath, obb_version, obb_package);
-			BinaryWriter writer = new BinaryWriter(File.Open(obbName, FileMode.Create));
-			writer.Write(mOBBDownload.bytes);
-			writer.Flush();
-			writer.Close();
+			using (BinaryWriter writer = new BinaryWriter(File.Open(obbName, FileMode.Create)))
+			{
+				writer.Write(mOBBDownload.bytes);
+				writer.Flush();
+			}
 
 			mRestart = true;
 		}

@@ -95,17 +95,22 @@ public class LibraryTests
 	{
 		string file = System.IO.Path.GetTempFileName();
 		var texture = new LANRATRATextureAsset { Name = "tex", Type = LANRATRAAsset.AssetType.TEXTURE, Width = 4, Height = 2, MipLevels = 1, Format = LANRATRATextureAsset.TextureFormat.A8, Data = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 } };
+		var sameSize = new LANRATRATextureAsset { Name = "tex2", Type = LANRATRAAsset.AssetType.TEXTURE, Width = 4, Height = 2, MipLevels = 1, Format = LANRATRATextureAsset.TextureFormat.A8, Data = new byte[] { 9, 9, 9, 9, 9, 9, 9, 9 } };
 		var simple = new LANRATRASimpleAtlasAsset { Name = "ui", Type = LANRATRAAsset.AssetType.SIMPLE_ATLAS, TextureName = "ui_tex", ShaderName = "Unlit", Width = 64, Height = 32,
 			Sprites = new[] { new LANRATRASimpleAtlasAsset.Sprite { Name = "button", Rect = new Vector4(1, 2, 3, 4), Border = new Vector4(5, 6, 7, 8), Padding = new Vector4(9, 10, 11, 12) } } };
 		var complex = new LANRATRAComplexAtlasAsset { Name = "ui", Type = LANRATRAAsset.AssetType.COMPLEX_ATLAS, TextureName = "hero_tex", ShaderName = "Cutout",
 			Sprites = new[] { new LANRATRAComplexAtlasAsset.Sprite { Name = "hero", Positions = new[] { new Vector2(0, 1), new Vector2(2, 3) }, UVs = new[] { new Vector2(0.5f, 0.25f), new Vector2(1, 0) } } } };
-		Assert.True(LANRATRABundle.BuildBundle(file, new LANRATRAAsset[] { texture, simple, complex }));
+		Assert.True(LANRATRABundle.BuildBundle(file, new LANRATRAAsset[] { texture, simple, complex, sameSize }));
 
 		LANRATRABundle bundle = LANRATRABundle.FromFile(file);
-		Assert.Equal(new[] { "tex", "ui", "ui" }, System.Array.ConvertAll(bundle.Assets, a => a.Name));
+		Assert.Equal(new[] { "tex", "ui", "ui", "tex2" }, System.Array.ConvertAll(bundle.Assets, a => a.Name));
 		var tex = (LANRATRATextureAsset)bundle.LoadAsset("tex", LANRATRAAsset.AssetType.TEXTURE);
 		Assert.Equal((4, 2), (tex.Width, tex.Height));
 		Assert.Equal(texture.Data, tex.Data);
+		// A second texture of the same size leaves the first one's pixels alone.
+		var tex2 = (LANRATRATextureAsset)bundle.LoadAsset("tex2", LANRATRAAsset.AssetType.TEXTURE);
+		Assert.Equal(texture.Data, tex.Data);
+		Assert.Equal(sameSize.Data, tex2.Data);
 		var atlas = (LANRATRASimpleAtlasAsset)bundle.LoadAsset("ui", LANRATRAAsset.AssetType.SIMPLE_ATLAS);
 		Assert.Equal(("ui_tex", "Unlit", 64, 32, "button", 12f), (atlas.TextureName, atlas.ShaderName, atlas.Width, atlas.Height, atlas.Sprites[0].Name, atlas.Sprites[0].Padding.w));
 		var mesh = (LANRATRAComplexAtlasAsset)bundle.LoadAsset("ui", LANRATRAAsset.AssetType.COMPLEX_ATLAS);
