@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Display settings for one asset, read from XML attributes. Boolean attributes are true only when
@@ -69,13 +70,14 @@ public class AssetConfig
 		assetName = assetConfig.Attributes["assetName"] != null
 			? assetConfig.Attributes["assetName"].Value
 			: "default";
-		// float.Parse and int.Parse use the current culture and throw on malformed text, so a bad
-		// offsetX, offsetY or size stops the whole Init.
+		// The offsets are read with the invariant culture, as the XML writes them with a dot.
+		// float.Parse and int.Parse throw on malformed text, so a bad offsetX, offsetY or size
+		// stops the whole Init.
 		offsetX = assetConfig.Attributes["offsetX"] != null
-			? float.Parse(assetConfig.Attributes["offsetX"].Value)
+			? float.Parse(assetConfig.Attributes["offsetX"].Value, CultureInfo.InvariantCulture)
 			: 0;
 		offsetY = assetConfig.Attributes["offsetY"] != null
-			? float.Parse(assetConfig.Attributes["offsetY"].Value)
+			? float.Parse(assetConfig.Attributes["offsetY"].Value, CultureInfo.InvariantCulture)
 			: 0;
 		flipH = assetConfig.Attributes["flipH"] != null ? assetConfig.Attributes["flipH"].Value == "1" : false;
 		size = assetConfig.Attributes["size"] != null

@@ -688,13 +688,13 @@ public partial class EntityController : MonoBehaviour
 					{
 						if (displays.ContainsKey(gcc.position))
 						{
-							// AddRange appends to the list stored in the map. That list came
-							// straight from the config states dictionary.
+							// AddRange appends to the list stored in the map, which is a copy of
+							// the config's list, so the config itself is left as it is.
 							displays[gcc.position].AddRange(EntityConfig.Get(gcc.entityId).displayConfig.states[tempState]);
 						}
 						else
 						{
-							displays.Add(gcc.position, EntityConfig.Get(gcc.entityId).displayConfig.states[tempState]);
+							displays.Add(gcc.position, new List<DisplayAssetConfig>(EntityConfig.Get(gcc.entityId).displayConfig.states[tempState]));
 						}
 					}
 				}
@@ -711,7 +711,7 @@ public partial class EntityController : MonoBehaviour
 					}
 					else
 					{
-						displays.Add(kvp.Value, EntityConfig.Get(kvp.Key.entityId).displayConfig.states[tempState]);
+						displays.Add(kvp.Value, new List<DisplayAssetConfig>(EntityConfig.Get(kvp.Key.entityId).displayConfig.states[tempState]));
 					}
 				}
 			}

@@ -644,11 +644,10 @@ public partial class EntityController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The attackMode field is set to true whatever onOff says. Only the troop receives the flag
-	/// itself.
+	/// Sets the attackMode field and passes the flag on to the troop.
 	/// </summary>
 	public void SetAttackMode(bool onOff) {
-		attackMode = true;
+		attackMode = onOff;
 		if (m_troop != null) {
 			m_troop.SetAttackMode(onOff);
 		}

@@ -1174,11 +1174,11 @@ public partial class EntityController : MonoBehaviour
     {
         if (m_goldMine != null)
         {
-            return m_goldMine.GetCooldownTime();
+            return m_goldMine.GetCooldownTimeLeft();
         }
         if (m_goodyHut != null)
         {
-            return m_goodyHut.GetCooldownTime();
+            return m_goodyHut.GetCooldownTimeLeft();
         }
         return 0;
     }

@@ -94,7 +94,7 @@ public class LeftoverResourcesHelper {
     string bubbleText = NumericFormatter.ToDelimitedString(amountResourcesLeft) + UIMarkup.GetResourceTextIcon(m_resourceKey);
 
     // Nothing is subtracted when SimAdd accepted zero, so the pile stays whole.
-    if (amountResourcesLeft != m_resources) {
+    if (amountResourcesLeft != 0) {
       m_resources = m_resources - amountResourcesLeft;
     }
 

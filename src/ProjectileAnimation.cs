@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
 using System;
+using System.Globalization;
 
 public class ProjectileAnimation
 {
@@ -30,11 +31,11 @@ public class ProjectileAnimation
             ProjectileAnimation anim = new ProjectileAnimation();
             anim.name = config.Attributes["name"].Value;
             anim.imageId = config.Attributes["imageId"].Value;
-            anim.speed = float.Parse(config.Attributes["speed"].Value);
+            anim.speed = float.Parse(config.Attributes["speed"].Value, CultureInfo.InvariantCulture);
             // heightOffset is applied as Z; note it is added to the zero default.
-            anim.offset += new Vector3(0, 0, float.Parse(config.Attributes["heightOffset"].Value));
-            anim.archHeight = float.Parse(config.Attributes["archHeight"].Value);
-            anim.delay = float.Parse(config.Attributes["delay"].Value);
+            anim.offset += new Vector3(0, 0, float.Parse(config.Attributes["heightOffset"].Value, CultureInfo.InvariantCulture));
+            anim.archHeight = float.Parse(config.Attributes["archHeight"].Value, CultureInfo.InvariantCulture);
+            anim.delay = float.Parse(config.Attributes["delay"].Value, CultureInfo.InvariantCulture);
             // Flags are integers in the XML; only 1 means true.
             anim.pointsAtTarget = int.Parse(config.Attributes["pointsAtTarget"].Value) == 1;
             anim.heatSeeking = int.Parse(config.Attributes["heatSeeking"].Value) == 1;

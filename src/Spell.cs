@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using System.Collections.Generic;
 
 /// <summary>
@@ -143,7 +144,7 @@ public class Spell
         // bool.Parse accepts only "true" or "false", in any case, unlike the "1" convention used
         // by asset configs.
         screenShake             = displayNode.Attributes["screenShake"] == null ? false : bool.Parse(displayNode.Attributes["screenShake"].Value);
-        radius                  = displayNode.Attributes["radius"] == null ? 0 : float.Parse(displayNode.Attributes["radius"].Value);
+        radius                  = displayNode.Attributes["radius"] == null ? 0 : float.Parse(displayNode.Attributes["radius"].Value, CultureInfo.InvariantCulture);
         canTargetLocation       = Util.XmlBool(displayNode, "canTargetLocation");
 
         foreach (XmlNode levelNode in config.SelectNodes("config"))
@@ -169,10 +170,10 @@ public class Spell
                 effect.troopType                = effectNode.Attributes["troop"] == null ? TagEnum.NULL : Tag.GetTagFromString(effectNode.Attributes["troop"].Value);
                 effect.targetType               = Util.XmlTagEnum(effectNode, "targetType");
                 effect.markerType               = Util.XmlTagEnum(effectNode, "markerType");
-                effect.amount                   = effectNode.Attributes["amount"] == null ? 0 : float.Parse(effectNode.Attributes["amount"].Value);
-                effect.attackSpeedBonus         = effectNode.Attributes["attackSpeedBonus"] == null ? 0 : float.Parse(effectNode.Attributes["attackSpeedBonus"].Value);
-                effect.damageBonus              = effectNode.Attributes["damageBonus"] == null ? 0 : float.Parse(effectNode.Attributes["damageBonus"].Value);
-                effect.speedBonus               = effectNode.Attributes["speedBonus"] == null ? 0 : float.Parse(effectNode.Attributes["speedBonus"].Value);
+                effect.amount                   = effectNode.Attributes["amount"] == null ? 0 : float.Parse(effectNode.Attributes["amount"].Value, CultureInfo.InvariantCulture);
+                effect.attackSpeedBonus         = effectNode.Attributes["attackSpeedBonus"] == null ? 0 : float.Parse(effectNode.Attributes["attackSpeedBonus"].Value, CultureInfo.InvariantCulture);
+                effect.damageBonus              = effectNode.Attributes["damageBonus"] == null ? 0 : float.Parse(effectNode.Attributes["damageBonus"].Value, CultureInfo.InvariantCulture);
+                effect.speedBonus               = effectNode.Attributes["speedBonus"] == null ? 0 : float.Parse(effectNode.Attributes["speedBonus"].Value, CultureInfo.InvariantCulture);
                 effect.radius                   = Util.XmlFloat(effectNode, "radius");
                 effect.duration                 = Util.XmlDouble(effectNode, "duration");
                 effect.pulse                    = Util.XmlDouble(effectNode, "pulse");
@@ -189,10 +190,10 @@ public class Spell
 
                 aura.type                       = auraNode.Attributes["type"].Value;
                 aura.troopType                  = auraNode.Attributes["troop"] == null ? TagEnum.NULL : Tag.GetTagFromString(auraNode.Attributes["troop"].Value);
-                aura.amount                     = auraNode.Attributes["amount"] == null ? 0 : float.Parse(auraNode.Attributes["amount"].Value);
-                aura.attackSpeedBonus           = auraNode.Attributes["attackSpeedBonus"] == null ? 0 : float.Parse(auraNode.Attributes["attackSpeedBonus"].Value);
-                aura.damageBonus                = auraNode.Attributes["damageBonus"] == null ? 0 : float.Parse(auraNode.Attributes["damageBonus"].Value);
-                aura.speedBonus                 = auraNode.Attributes["speedBonus"] == null ? 0 : float.Parse(auraNode.Attributes["speedBonus"].Value);
+                aura.amount                     = auraNode.Attributes["amount"] == null ? 0 : float.Parse(auraNode.Attributes["amount"].Value, CultureInfo.InvariantCulture);
+                aura.attackSpeedBonus           = auraNode.Attributes["attackSpeedBonus"] == null ? 0 : float.Parse(auraNode.Attributes["attackSpeedBonus"].Value, CultureInfo.InvariantCulture);
+                aura.damageBonus                = auraNode.Attributes["damageBonus"] == null ? 0 : float.Parse(auraNode.Attributes["damageBonus"].Value, CultureInfo.InvariantCulture);
+                aura.speedBonus                 = auraNode.Attributes["speedBonus"] == null ? 0 : float.Parse(auraNode.Attributes["speedBonus"].Value, CultureInfo.InvariantCulture);
 
                 auras[level].Add(aura);
             }

@@ -300,8 +300,8 @@ namespace NemesisPathing
 
         /// <summary>
         /// Best-first search from start to end. It ends on reaching a cell close enough to the end,
-        /// or when the open list empties. On exhaustion Valid is false, but if ComputePartialPath
-        /// was set the path already holds the best partial route.
+        /// when the open list empties, or after MaxNodesToSearch nodes. In the last two cases Valid
+        /// is false, but if ComputePartialPath was set the path already holds the best partial route.
         /// </summary>
         private void FindPathInternal(XYPair start, XYPair end, AStarQueryContext context, AStarQueryOptions options, EntityController ec, bool immediate = false)
         {
@@ -349,7 +349,8 @@ namespace NemesisPathing
             // but nothing is pushed.
             if ( ( (System.Math.Abs(start.x - end.x) < 0.5f) && (Math.Abs(start.y - end.y) < 0.5f) ) )
             {
-                context.m_path.Start = start;
+                // A copy, as the start pair goes back to the pool when the query closes.
+                context.m_path.Start = new XYPair(start.x, start.y);
                 context.m_path.End = end;
                 context.m_path.Valid = true;
                 context.m_path.Partial = false;
@@ -399,6 +400,10 @@ namespace NemesisPathing
                     }
 
                 }
+
+                // Stop once MaxNodesToSearch nodes were taken from the open list.
+                if (nodesChecked >= options.MaxNodesToSearch)
+                    break;
 
                 // work through possible paths to add to the path tree.
 
@@ -513,8 +518,10 @@ namespace NemesisPathing
                 node.Coordinates.positionEvent = XYPair.PositionEvent.PartialBlock;
             }
 
+            // Start and End are the path's own copies: the node pairs go back to the pool, with
+            // their events cleared, when the query closes.
             context.m_path.PushNode(node.Coordinates);
-            context.m_path.End = node.Coordinates;
+            context.m_path.End = context.m_path.GetNodes().Peek();
             AStarNode pos = node;
             while (pos.ArrivedFromCoordinates != null)
             {
@@ -537,7 +544,7 @@ namespace NemesisPathing
 
                 context.m_path.PushNode(pos.Coordinates);
             }
-            context.m_path.Start = pos.Coordinates;
+            context.m_path.Start = context.m_path.GetNodes().Peek();
             return;
         }
 
