@@ -55,15 +55,16 @@ public class AutomationBattler : AutomationStateMachine
         public bool m_historyGoldMatch;
 
         /// <summary>
-        /// Sets every count to -1 so an unfilled value stays apart from a real zero. The match
-        /// flags start true and are only cleared when a check fails.
+        /// Sets every count to -1 so an unfilled value stays apart from a real zero, but gold, which
+        /// starts at 0 like oil because the search costs and the pre-battle count are added to it.
+        /// The match flags start true and are only cleared when a check fails.
         /// </summary>
         public void Init()
         {
             m_attackerId = -1;
             m_defenderId = -1;
             m_playerFood = -1;
-            m_playerGold = -1;
+            m_playerGold = 0;
             m_playerTrophies = -1;
             m_opponentFoodAvailable = -1;
             m_opponentGoldAvailable = -1;
@@ -684,11 +685,16 @@ public class AutomationBattler : AutomationStateMachine
             {
                 targetPos = AutomationUtil.GetRandomEnemeyDefenderPosition();
             }
-            // A zero vector means no target was found, so nothing is cast this tick.
+            // A zero vector means no target was found, so nothing is cast and the slot is dropped,
+            // letting the flow move on.
             if (targetPos != Vector3.zero)
             {
                 GameInputArbitrator gameInput = Main.GetInstance().GameInput;
                 gameInput.Automation_DoBattleAction(targetPos);
+            }
+            else
+            {
+                m_offensiveSpellSlots.Remove(m_currentSpellSlot);
             }
         }
         return stateResult;
@@ -711,6 +717,10 @@ public class AutomationBattler : AutomationStateMachine
             {
                 GameInputArbitrator gameInput = Main.GetInstance().GameInput;
                 gameInput.Automation_DoBattleAction(targetPos);
+            }
+            else
+            {
+                m_defenseiveSpellSlots.Remove(m_currentSpellSlot);
             }
         }
         return stateResult;
@@ -1064,8 +1074,8 @@ public class AutomationBattler : AutomationStateMachine
     {
         PlayerModel playerModel = Main.GetInstance().GetCurrentPlayerModel();
         // For example, 5000 before, 1200 looted and a 300 bonus give 6500. With a cap of 6000 the
-        // check is skipped.
-        int expectedResources = m_verificationData.m_playerGold + m_verificationData.m_playerGoldLooted + m_verificationData.m_bonusGoldLooted;
+        // check is skipped. A bonus left at -1 was not won and counts as 0.
+        int expectedResources = m_verificationData.m_playerGold + m_verificationData.m_playerGoldLooted + Mathf.Max(0, m_verificationData.m_bonusGoldLooted);
 
         if (playerModel.GetMaxResourceQuantity(TagEnum.GOLD) > expectedResources)
         {
@@ -1080,7 +1090,7 @@ public class AutomationBattler : AutomationStateMachine
             }
         }
 
-        expectedResources = m_verificationData.m_playerFood + m_verificationData.m_playerFoodLooted + m_verificationData.m_bonusFoodLooted;
+        expectedResources = m_verificationData.m_playerFood + m_verificationData.m_playerFoodLooted + Mathf.Max(0, m_verificationData.m_bonusFoodLooted);
         if (playerModel.GetMaxResourceQuantity(TagEnum.FOOD) > expectedResources)
         {
             if (playerModel.GetTotalStat(TagEnum.FOOD) != expectedResources)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -84,6 +85,7 @@ public class AutomationCampaign : AutomationStateMachine
         {
             gameObject.SetActive(false);
             DestroyObject(gameObject);
+            return;
         }
 
         // ToBinary gives a number that differs per run, so each run writes its own CSV in the
@@ -150,9 +152,9 @@ public class AutomationCampaign : AutomationStateMachine
 
                 foreach (XmlNode location in level.SelectNodes("location"))
                 {
-                    // float.Parse uses the current culture.
-                    float x = float.Parse(location.Attributes["x"].Value);
-                    float y = float.Parse(location.Attributes["y"].Value);
+                    // The coordinates are written with a dot, so they are read with the invariant culture.
+                    float x = float.Parse(location.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                    float y = float.Parse(location.Attributes["y"].Value, CultureInfo.InvariantCulture);
                     deployLocations.Add(new Vector2(x, y));
                 }
 
@@ -272,8 +274,7 @@ public class AutomationCampaign : AutomationStateMachine
             m_battleSlots.CurrentTroopsRemainingInSlot = m_battleSlots.TroopSlots[0].slot.GetCount();
         }
 
-        // Keeps the first wave and makes it active. With one slot or none, this empties the list
-        // instead.
+        // Keeps the first wave and makes it active.
         SetTroopSlot(false);
 
         return results;
@@ -362,9 +363,10 @@ public class AutomationCampaign : AutomationStateMachine
     private bool SetTroopSlot(bool remove)
     {
         // With 3 slots and remove true, 2 remain and the count resets to the new first slot's
-        // count. With 0 or 1 slot the list is emptied and false is returned.
+        // count. With remove true and 0 or 1 slot the list is emptied and false is returned; with
+        // remove false the first slot stays and becomes active, and only an empty list gives false.
         bool mySlot = true;
-        if(m_battleSlots.TroopSlots.Count > 1)
+        if(m_battleSlots.TroopSlots.Count > (remove ? 1 : 0))
         {
             if(remove)
             {
