@@ -114,6 +114,8 @@ public class AdMgr
 	{
 		DBG.Log ("IRONSOURCE: Removing Ad Callbacks");
 		IronSourceEvents.onRewardedVideoAdClosedEvent -= new System.Action (AdMgr.OnVideoFinished);
+		IronSourceEvents.onRewardedVideoAvailabilityChangedEvent -= new System.Action<bool> (AdMgr.OnVideoAvailabilityChanged);
+		IronSourceEvents.onRewardedVideoAdRewardedEvent -= new System.Action<IronSourcePlacement> (AdMgr.OnReward);
 	}
 
 	public static string GetCurrentPlacement ()

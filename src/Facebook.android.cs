@@ -17,7 +17,8 @@ public static class FBExtensions
 
 	/// <summary>
 	/// Disables every given Behaviour before signing in. They are re-enabled, and the callback
-	/// runs, only in LoginCallback after a successful login.
+	/// runs, once the user is logged in: at once with a session already open, else after a
+	/// successful login.
 	/// </summary>
 	internal static void InitAndLogIn(System.Action callback, params UnityEngine.Behaviour[] thingsToDisableDuringLogin)
 	{
@@ -48,7 +49,7 @@ public static class FBExtensions
 		else
 		{
 			DBG.LogNonShipbuild("[FBExtensions] Facebook SDK is initialized, and user is logged in.", DBG.LogSeverity.INFO);
-			GetCurrency();
+			OnLoggedIn();
 		}
 	}
 
@@ -79,6 +80,10 @@ public static class FBExtensions
 		{
 			FB.LogInWithPublishPermissions(SocialNetworkMgr.FB_PERMISSIONS, LoginCallback);
 		}
+		else
+		{
+			OnLoggedIn();
+		}
 	}
 
 	private static void LoginCallback(ILoginResult result)
@@ -95,13 +100,21 @@ public static class FBExtensions
 			return;
 		}
 
+		OnLoggedIn();
+	}
+
+	private static void OnLoggedIn()
+	{
 		// Behaviours are re-enabled before the callback runs, so the callback sees them enabled.
 		for( int i = 0; i < disableDuringLogin.Length; ++i )
 		{
 			disableDuringLogin[i].enabled = true;
 		}
 
-		FBExtensions.loginCallback();
+		if( FBExtensions.loginCallback != null )
+		{
+			FBExtensions.loginCallback();
+		}
 		// Clearing after the call lets a later InitAndLogIn run without the multiple-calls error.
 		FBExtensions.loginCallback = null;
 		FBExtensions.disableDuringLogin = null;

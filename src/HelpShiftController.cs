@@ -41,10 +41,10 @@ public class HelpShiftController
 		}
 		if (instance.player.CreationTimestamp > 0L)
 		{
-			// 2.592e8 ms is 30 days (30 × 86,400,000), so new_player is tagged within a month of
+			// 2.592e9 ms is 30 days (30 × 86,400,000), so new_player is tagged within a month of
 			// creation and omitted after.
 			double num = (double)(Main.GetUnwarpedTimeMilliseconds() - instance.player.CreationTimestamp);
-			if (num < 2.592E+08)
+			if (num < 2.592E+09)
 			{
 				dictionary.Add("new_player", "true");
 			}

@@ -42,12 +42,13 @@ public class IncrementedCallback
 
 	public void Increment()
 	{
-		if (Count >= Threshold)
-		{
-			return;
-		}
 		lock (m_lock)
 		{
+			// Checked under the lock, so two calls one below the threshold complete it once.
+			if (Count >= Threshold)
+			{
+				return;
+			}
 			m_counter++;
 			Incremented(null, null);
 			if (m_counter >= m_threshold)

@@ -56,7 +56,8 @@ public class ServerTransportUniweb : IServerTransport {
   private Stopwatch m_sw;
 
   private int m_lastResponseTimeMilliseconds;
-  private int m_numRetries;
+  [ThreadStatic]
+  private static int m_numRetries;
 
   private class OpenRequest {
     public double timeCreated;
@@ -122,14 +123,18 @@ public class ServerTransportUniweb : IServerTransport {
 
   public void CloseTransport() {
     m_processThread.Abort();
+    m_secondaryCommunicationThread.Abort();
   }
   
   public void Reset() {
-    m_openRequests_threaded.Clear();
-    m_requestsToSend.Clear();
-    m_sentRequestQueue_threaded.Clear();
-    m_requestsForMainThread_threaded.Clear();
-    m_primaryRequestsInFlight_threaded = 0;
+    // The workers touch these under m_threadLock, so they are cleared under it too.
+    lock( m_threadLock ) {
+      m_openRequests_threaded.Clear();
+      m_requestsToSend.Clear();
+      m_sentRequestQueue_threaded.Clear();
+      m_requestsForMainThread_threaded.Clear();
+      m_primaryRequestsInFlight_threaded = 0;
+    }
     m_lastUpdate = DateTime.Now;
     isTimedOut = false;
     m_helper.Reset();
@@ -145,6 +150,8 @@ public class ServerTransportUniweb : IServerTransport {
     m_threadWorkSignal.Close();
 
     m_threadWorkSignal = new ManualResetEvent(false);
+    // The new worker gets a connection of its own, as the old one may still be sending on its own.
+    primaryHttp = new HTTP.Request();
     m_processThread = new Thread(ThreadWorkerThreaded);
 
     m_currentThreadId = m_processThread.ManagedThreadId;
@@ -176,13 +183,12 @@ public class ServerTransportUniweb : IServerTransport {
       DateTime now = DateTime.Now;
       if( m_waitingOnServerMessageThreaded ) {
         
-        // TimeSpan.Seconds is only the seconds part (0-59), not the total, so gaps of a minute or
-        // more wrap around.
-        int lastUpdateDeltaTime = now.Subtract( m_lastUpdate ).Seconds;
+        // Whole seconds in total, so gaps of a minute or more count in full.
+        int lastUpdateDeltaTime = (int)now.Subtract( m_lastUpdate ).TotalSeconds;
         
         // Subtracting the gap since the last Update leaves out time the main loop was stalled,
         // e.g. 20 s in flight with an 18 s pause counts as 2 s.
-        checkDeltaTimeSeconds = now.Subtract( m_openRequestInFlightStartTimeThreaded ).Seconds - lastUpdateDeltaTime;
+        checkDeltaTimeSeconds = (int)now.Subtract( m_openRequestInFlightStartTimeThreaded ).TotalSeconds - lastUpdateDeltaTime;
         
         if ( checkDeltaTimeSeconds  > GlobalVars.ServerTimeoutTimeSeconds ) {
           timeoutException = true;
@@ -396,6 +402,13 @@ public class ServerTransportUniweb : IServerTransport {
     newRequest.serverConfirmationCallback = callback.serverNotificationCallback;
     newRequest.data              = data;
     newRequest.s3                = s3;
+    newRequest.isAbsolute        = absolute;
+    if(data.UsesCredentials) {
+      newRequest.usesCredentials = true;
+      newRequest.username = data.Username;
+      newRequest.password = data.Password;
+      newRequest.serverAuthDir = (string)data.ExtraData;
+    }
     newRequest.isSecondaryMsg    = data.IsSecondaryCommunication;
     
     if(newRequest.isSecondaryMsg == false) {
@@ -472,8 +485,8 @@ public class ServerTransportUniweb : IServerTransport {
     }
     
     bool tryAgain               = false;
-    // Shared by both worker threads and read in RequestCallbackThreaded, so a concurrent send can
-    // change the count it sees.
+    // Each worker thread keeps its own count, which RequestCallbackThreaded reads on the same
+    // thread.
     m_numRetries                = 0;
     string retryLog = string.Empty;
     do {
@@ -545,8 +558,8 @@ public class ServerTransportUniweb : IServerTransport {
           }
           
           request.uri = http.uri;
-          m_sw.Reset();
-          m_sw.Start();
+          // A stopwatch per send, as the two workers may send at once.
+          Stopwatch sw = Stopwatch.StartNew();
           // The shared request object keeps headers between calls, so an earlier request's auth
           // must be cleared first.
           http.headers.Pop("Authorization");
@@ -567,7 +580,7 @@ public class ServerTransportUniweb : IServerTransport {
             return;
           }
           
-          m_lastResponseTimeMilliseconds = (int)m_sw.ElapsedMilliseconds;
+          m_lastResponseTimeMilliseconds = (int)sw.ElapsedMilliseconds;
 
           if ( http.exception != null ) {
             MainThreadQueue.Enqueue(() => {

@@ -107,6 +107,25 @@ public class ComponentTests : IDisposable
 		Assert.False(Facebook.Unity.FB.IsLoggedIn);
 		Assert.False(hud.enabled);
 		Assert.False(called);
+
+		// A session already open, found before or after the SDK's init: the behaviours come back
+		// and the callback runs.
+		var session = typeof(Facebook.Unity.AccessToken).GetProperty("CurrentAccessToken");
+		session.SetValue(null, new Facebook.Unity.AccessToken());
+		try
+		{
+			foreach (bool initialized in new[] { true, false })
+			{
+				typeof(Facebook.Unity.FB).GetProperty("IsInitialized").SetValue(null, initialized);
+				called = false;
+				FBExtensions.InitAndLogIn(() => called = true, hud);
+				Assert.True(hud.enabled && called);
+			}
+		}
+		finally
+		{
+			session.SetValue(null, null);
+		}
 	}
 
 	[Fact]

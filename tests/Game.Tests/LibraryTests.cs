@@ -48,6 +48,23 @@ public class LibraryTests
 		Assert.Equal(1, completed);
 		Assert.Equal(3, raised);
 		Assert.Equal(3, callback.Count);
+
+		// Two calls that wait on the lock while the count is one short complete it once.
+		var racing = new IncrementedCallback(2, () => completed++);
+		System.Threading.Thread[] late = null;
+		racing.Incremented += (s, e) =>
+		{
+			if (late != null)
+				return;
+			late = new[] { new System.Threading.Thread(racing.Increment), new System.Threading.Thread(racing.Increment) };
+			foreach (var thread in late)
+				thread.Start();
+			System.Threading.Thread.Sleep(200);
+		};
+		racing.Increment();
+		foreach (var thread in late)
+			thread.Join();
+		Assert.Equal((2, 2), (completed, racing.Count));
 	}
 
 	// The variant's signature: MD5 over each change's action, xpath, value and inner XML.
