@@ -1135,11 +1135,10 @@ public static class AssetBundleDownloader {
 	// Upgrade all bundles, executing over multiple frames
 	private static System.Collections.IEnumerator UpgradeAllBundlesCoroutine() {
 		while (BundlesToUpgrade.Count > 0) {
-			bool success = false;
 			// Counted for failures and exceptions too, so the wait loop in UpgradeAllBundles always
 			// ends.
 			try {
-				success = UpgradeBundle(true);
+				UpgradeBundle(true);
 			}
 			catch (System.Exception ex) {
 				DBG.Log("[Bundles] Exception while upgrading a bundle: " + ex, DBG.LogSeverity.ERROR);

@@ -237,8 +237,6 @@ public class LANRATRATextureAsset : LANRATRAAsset
 	public TextureFilterMode FilterMode;
 	public byte[] Data;
 
-	private static Dictionary<int, WeakReference> BufferCache = new Dictionary<int, WeakReference> ();
-
 	public override bool Load(Stream stream)
 	{
 		BinaryReader reader = new BinaryReader (stream);
@@ -258,12 +256,11 @@ public class LANRATRATextureAsset : LANRATRAAsset
             return false;
         }
 
-        // A cached buffer of the same size may still hold a live texture's pixels, so a new
-        // texture never takes one from the cache: it loads into an array of its own.
+        // Each texture loads into an array of its own, so two textures of the same size never
+        // share their pixels.
         if (Data == null)
         {
             Data = reader.ReadBytes(dataSize);
-            BufferCache[dataSize] = new WeakReference(Data);
         }
         // Buffer exists? Use it.
         else

@@ -53,8 +53,6 @@ public class ServerTransportUniweb : IServerTransport {
   // Thread abortion check vars
   private volatile int m_currentThreadId;
   
-  private Stopwatch m_sw;
-
   private int m_lastResponseTimeMilliseconds;
   [ThreadStatic]
   private static int m_numRetries;
@@ -110,8 +108,6 @@ public class ServerTransportUniweb : IServerTransport {
     m_secondaryCommunicationThread.Start();
 
     m_lastUpdate = DateTime.Now;
-    
-    m_sw = new Stopwatch();
 
     return true;
   }
@@ -419,26 +415,7 @@ public class ServerTransportUniweb : IServerTransport {
   }
 
   public void SendAbsoluteRequest(ServerTransportData data, ServerCallbacks callbacks) {
-    OpenRequest newRequest       = new OpenRequest();
-    newRequest.timeCreated       = Main.getUnwarpedTime();
-    newRequest.requestType       = RequestType.GET;
-    newRequest.callback          = callbacks.dataReturnedCallback;
-    newRequest.serverConfirmationCallback = callbacks.serverNotificationCallback;
-    newRequest.data              = data;
-    newRequest.isAbsolute        = true;
-    if(data.UsesCredentials) {
-      newRequest.usesCredentials = true;
-      newRequest.username = data.Username;
-      newRequest.password = data.Password;
-      newRequest.serverAuthDir = (string)data.ExtraData;
-    }
-    newRequest.isSecondaryMsg    = data.IsSecondaryCommunication;
-    
-    if(newRequest.isSecondaryMsg == false) {
-      m_requestsToSend.Enqueue( newRequest );
-    } else {
-      m_secondaryCommunicationsQueue.Enqueue(newRequest);
-    }
+    SendRequest(data, callbacks, false, true);
   }
   
   // If we handle through Unity
