@@ -53,9 +53,7 @@ public partial class EntityController : MonoBehaviour
 		int distance = (endX > nodeX) ? (endX - nodeX) : (nodeX - endX);
 		distance += (endY > nodeY) ? (endY - nodeY) : (nodeY - endY);
 		
-		int costToTraverse = 0;
-
-		costToTraverse = GlobalVars.BASE_MOVE_COST * distance;
+		int costToTraverse = GlobalVars.BASE_MOVE_COST * distance;
 		if (node.expansion)
 		{
 			costToTraverse *= 2;
@@ -160,11 +158,11 @@ public partial class EntityController : MonoBehaviour
 		}
 	}
 
-	public void ProcessWonderPower(WonderHelper.IncomingData id)
+	public void ProcessWonderPower(WonderHelper.IncomingData data)
 	{
 		if (m_wonder != null)
 		{
-			m_wonder.ProcessWonderPower(id);
+			m_wonder.ProcessWonderPower(data);
 		}
 	}
 
@@ -379,13 +377,11 @@ public partial class EntityController : MonoBehaviour
 		{
 			if (m_road != null)
 			{
-				bool forceUpdate = true;
-				m_road.ForcedUpdateDisplay(forceUpdate);
+				m_road.ForcedUpdateDisplay(true);
 			}
 			if (m_wall != null)
 			{
-				bool forceUpdate = true;
-				m_wall.ForcedUpdateDisplay(forceUpdate);
+				m_wall.ForcedUpdateDisplay(true);
 			}
 		}
 	}
@@ -1114,7 +1110,7 @@ public partial class EntityController : MonoBehaviour
 				m_building.StopRegenerativeFire();
 				// Decided once, before the loop, from the health after the fire. It does not
 				// change while health rises.
-				bool shouldHideHealthBar = (((int)m_building.GetHealth() >= m_building.GetUnboostedMaxHealth()) ? true : false);
+				bool shouldHideHealthBar = (int)m_building.GetHealth() >= m_building.GetUnboostedMaxHealth();
 				
 				// m_building is tested on every frame because the coroutine can outlive the
 				// building helper.
@@ -1124,7 +1120,7 @@ public partial class EntityController : MonoBehaviour
 					// seconds. Each frame gains at least 1. For example, max 500 at deltaTime
 					// 0.016 gives 1.6 per frame, while max 100 gives 0.32, which is raised to 1.
 					float healthGain = Math.Max(1, Time.deltaTime * m_building.GetMaxHealth() / 5);
-					UpdateHealth((float)healthGain, false, shouldHideHealthBar);
+					UpdateHealth(healthGain, false, shouldHideHealthBar);
 					
 					yield return 0;
 				}

@@ -552,12 +552,11 @@ public partial class EntityController : MonoBehaviour
 			if (RailsMgr.Instance.RailId == null) {
 				RailsMgr.Instance.Go("peace_treaty");
 			}
-			// When the rail is busy, this flag marks the FTUE to run later instead.
+			// The map editor FTUE is scheduled through this flag whether or not the rail started.
 			m_scheduleMapEditorFTUE = true;
 			Main.GetInstance().EnsureIndustrialBlessing();
 			Main.GetInstance().CheckDockOnBlob();
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_3"; // Age up 3 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_3")); // Age up 3 (Adjust)
 		}
 
 		if (m_upgrade.level == 4) {
@@ -594,45 +593,35 @@ public partial class EntityController : MonoBehaviour
 
 		#region Age up ADJUST!!!!!
 
-		if (m_upgrade.level == 7) { //7
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_7"; // Age up 7 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 7) { // Age up 7 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_7"));
 		}
-		if (m_upgrade.level == 8) { //8
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_8"; // Age up 8 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 8) { // Age up 8 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_8"));
 		}
-		if (m_upgrade.level == 11) { //11
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_11"; // Age up 11 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 11) { // Age up 11 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_11"));
 		}
-		if (m_upgrade.level == 4) { //4
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_4"; // Age up 4 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 4) { // Age up 4 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_4"));
 		}
-		if (m_upgrade.level == 5) { //5 
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_5"; // Age up 5 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 5) { // Age up 5 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_5"));
 		}
-		if (m_upgrade.level == 6) { //6 
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_6"; // Age up 6 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 6) { // Age up 6 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_6"));
 		}
-		if (m_upgrade.level == 9) { //9
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_9"; // Age up 9 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 9) { // Age up 9 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_9"));
 		}
-		if (m_upgrade.level == 10) { //10 
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_10"; // Age up 10 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 10) { // Age up 10 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_10"));
 		}
-		if (m_upgrade.level == 12) { //12 
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_12"; // Age up 12 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 12) { // Age up 12 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_12"));
 		}
-		if (m_upgrade.level == 13) { //13 
-			string eventToken = "ADJUST_EVENT_TOKEN_AGE_13"; // Age up 13 (Adjust)
-			Adjust.trackEvent(new AdjustEvent(eventToken));
+		if (m_upgrade.level == 13) { // Age up 13 (Adjust)
+			Adjust.trackEvent(new AdjustEvent("ADJUST_EVENT_TOKEN_AGE_13"));
 		}
 		#endregion
 	}
@@ -900,6 +889,8 @@ public partial class EntityController : MonoBehaviour
 			Debug.Log("Trying to resource edit non upgrade/wonder");
 			return 0;
 		}
+		// Returns whatever could not be removed. Example: with 30 stored and a request of 50, 30
+		// is removed and 20 is returned to the caller.
 		int avail = m_stats.Get(statName);
 		int amtToRemove = Mathf.Min(avail, amount);
 		int leftOver = amount - amtToRemove;
@@ -916,8 +907,6 @@ public partial class EntityController : MonoBehaviour
 		// with a max of 100 and a request of 50 adds 20 and returns 30.
 		int avail = GetResourceAvailable(statName);
 		int max = GetMaxResource(statName);
-		// Returns whatever could not be removed. Example: with 30 stored and a request of 50, 30
-		// is removed and 20 is returned to the caller.
 		int amtToAdd = Mathf.Min(amount, max - avail);
 		int leftOver = amount - amtToAdd;
 		m_stats.Add(statName, amtToAdd);

@@ -702,16 +702,16 @@ public partial class EntityController : MonoBehaviour
             }
             else if (isLastRoad)
             {
-                int totalValue = 0;
+                int placedRoadsTotal = 0;
                 // Sums the rebate for each placed road, from index 0 to numPreviousAdded
                 // inclusive. For example, numPreviousAdded 2 adds the rebates for indices 0, 1 and
                 // 2. isUpgrade is false here, so the construction-complete text is chosen.
                 for (int i = 0; i <= numPreviousAdded; i++)
                 {
                     KeyValuePair<TagEnum, int> rebate_info = m_upgrade.GetRebate(isUpgrade, i);
-                    totalValue = totalValue + rebate_info.Value;
+                    placedRoadsTotal = placedRoadsTotal + rebate_info.Value;
                 }
-                DoRebateMessage(rebate_key, totalValue, isUpgrade);
+                DoRebateMessage(rebate_key, placedRoadsTotal, isUpgrade);
             }
         }
     }
@@ -725,9 +725,9 @@ public partial class EntityController : MonoBehaviour
     /// Grants one rebate for ec and reports it to analytics. The report is made against this entity
     /// even when ec is another selected entity.
     /// </summary>
-    void DoRebate(EntityController ec, ref TagEnum key, ref int total_value, bool isUpdate = true, int numPreviousAdded = 0, bool useAlternateResource = false)
+    void DoRebate(EntityController ec, ref TagEnum key, ref int total_value, bool isUpgrade = true, int numPreviousAdded = 0, bool useAlternateResource = false)
     {
-        KeyValuePair<TagEnum, int> rebate_info = ec.m_upgrade.GetRebate(isUpdate, numPreviousAdded, useAlternateResource);
+        KeyValuePair<TagEnum, int> rebate_info = ec.m_upgrade.GetRebate(isUpgrade, numPreviousAdded, useAlternateResource);
         // These totals are read before SimAdd, so analytics sees the amounts from before the
         // rebate.
         int totalPropertiesBefore = pm.GetTotalStat(rebate_info.Key);
@@ -744,13 +744,13 @@ public partial class EntityController : MonoBehaviour
     /// Zero and negative amounts show nothing. This also covers calls where no rebate was granted
     /// and the total stayed 0.
     /// </summary>
-    void DoRebateMessage(TagEnum rebate_key, int rebate_value, bool isUpdate = true)
+    void DoRebateMessage(TagEnum rebate_key, int rebate_value, bool isUpgrade = true)
     {
         if (rebate_value <= 0)
             return;
-        // The upgrade text is used only for a built entity (level above 0) with isUpdate set.
+        // The upgrade text is used only for a built entity (level above 0) with isUpgrade set.
         // Anything else counts as construction.
-        string key = GetLevel() > 0 && isUpdate ? "upgrade_complete_rebate" : "construction_complete_rebate";
+        string key = GetLevel() > 0 && isUpgrade ? "upgrade_complete_rebate" : "construction_complete_rebate";
         string message = Main.GetInstance().miscMessagesMgr.GetWithLoc(key);
         // The localized template takes {0} as the delimited amount, {1} as the resource icon and
         // {2} as the entity name.
@@ -790,7 +790,7 @@ public partial class EntityController : MonoBehaviour
 
     //----------------------------------------------------
     //--Next Level Data--------------------------------------
-    #region Info Bar Data
+    #region Next Level Data
     public void FillNextLevelDataList(List<InfoBarData> infoBarDataList)
     {
         if (m_building != null)
@@ -910,7 +910,7 @@ public partial class EntityController : MonoBehaviour
 
     //----------------------------------------------------
     //--Wonder Power List------------------------
-    #region Info Bar Data
+    #region Wonder Power List
 
     public void FillWonderPowerList(List<InfoBarData> infoBarDataList)
     {
@@ -1005,8 +1005,8 @@ public partial class EntityController : MonoBehaviour
     #endregion
 
     //----------------------------------------------------
-    //--Goldmine/Gooty----------------------------
-    #region Goldmine/Gooty
+    //--Goldmine/Goody----------------------------
+    #region Goldmine/Goody
 
     public TagEnum GetRewardType()
     {

@@ -1190,12 +1190,12 @@ public partial class EntityController : MonoBehaviour
 			}
 			else if (this.pm.GetTotalStat(TagEnum.STAT_FTUE_INITIAL_FINISHED) > 0 && this.GetJobBuyThroughCost(0) > 0)
 			{
-				string text = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_now");
-				string text2 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_task"), NumericFormatter.ToDelimitedString(this.GetJobBuyThroughCost(0)), UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
+				string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_now");
+				string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_task"), NumericFormatter.ToDelimitedString(this.GetJobBuyThroughCost(0)), UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
 				// The popup is given the job's time left minus one second, so it expires just
 				// before the task would finish on its own and the player is not charged gems for a
 				// job that is already done.
-				WinMgr.GetInstance().ShowYesNoPopup(text, text2, true, (float)(this.GetJobTimeLeft() - 1.0), delegate
+				WinMgr.GetInstance().ShowYesNoPopup(title, body, true, (float)(this.GetJobTimeLeft() - 1.0), delegate
 				{
 					this._DoBuyThrough();
 				});
@@ -1225,9 +1225,9 @@ public partial class EntityController : MonoBehaviour
 			}
 			else if (this.pm.GetTotalStat(TagEnum.STAT_FTUE_INITIAL_FINISHED) > 0 && this.GetJobBuyThroughCost(0) > 0)
 			{
-				string text = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_now");
-				string text2 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_task"), NumericFormatter.ToDelimitedString(this.GetJobBuyThroughCostArmory(firstSlot)), UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
-				WinMgr.GetInstance().ShowYesNoPopup(text, text2, true, (float)(this.GetJobTimeLeft() - 1.0), delegate
+				string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_now");
+				string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_task"), NumericFormatter.ToDelimitedString(this.GetJobBuyThroughCostArmory(firstSlot)), UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
+				WinMgr.GetInstance().ShowYesNoPopup(title, body, true, (float)(this.GetJobTimeLeft() - 1.0), delegate
 				{
 					this._DoBuyThroughArmory(firstSlot);
 				});
@@ -1254,9 +1254,9 @@ public partial class EntityController : MonoBehaviour
 			}
 			else if (this.pm.GetTotalStat(TagEnum.STAT_FTUE_INITIAL_FINISHED) > 0 && this.GetJobBuyThroughCost(0) > 0)
 			{
-				string text = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_now");
-				string text2 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_task"), NumericFormatter.ToDelimitedString(this.GetJobBuyThroughCostLibrary(firstSlot)), UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
-				WinMgr.GetInstance().ShowYesNoPopup(text, text2, true, (float)(this.GetJobTimeLeft() - 1.0), delegate
+				string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_now");
+				string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_task"), NumericFormatter.ToDelimitedString(this.GetJobBuyThroughCostLibrary(firstSlot)), UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
+				WinMgr.GetInstance().ShowYesNoPopup(title, body, true, (float)(this.GetJobTimeLeft() - 1.0), delegate
 				{
 					this._DoBuyThroughLibrary(firstSlot);
 				});

@@ -324,7 +324,7 @@ public partial class EntityController : MonoBehaviour {
 		if (buyoutCost > 0) {
 			string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_now");
 			string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_finish_task"), NumericFormatter.ToDelimitedString(buyoutCost), UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
-			WinMgr.GetInstance().ShowYesNoPopup(title, body, true, (float)GetResearchTimeLeft() - 1, _DoResearchBuyThrough);
+			WinMgr.GetInstance().ShowYesNoPopup(title, body, true, GetResearchTimeLeft() - 1, _DoResearchBuyThrough);
 		} else {
             m_armory.DoBuyThrough();
 		}
@@ -410,8 +410,7 @@ public partial class EntityController : MonoBehaviour {
 	/// </summary>
 	public void ApplySpeedUpResearch (Dictionary<Consumable, int> consumables, string techId, System.Action onComplete) {
 		if (m_library != null) {
-			LibraryTech tech;
-			tech = m_library.GetTechBeingResearched (true);
+			LibraryTech tech = m_library.GetTechBeingResearched (true);
 			if (tech != null && techId == tech.id) {
 				m_library.ApplySpeedUpResearch (consumables, true, onComplete);
 			}
@@ -590,9 +589,9 @@ public partial class EntityController : MonoBehaviour {
 		return 0;
 	}
 
-	public bool CanResearchWithoutCheckingResource(MasterySkillConfig Config) {
+	public bool CanResearchWithoutCheckingResource(MasterySkillConfig config) {
 		if (m_university != null) {
-			return m_university.CanResearchWithoutCheckingResource(Config);
+			return m_university.CanResearchWithoutCheckingResource(config);
 		}
 		return false;
 	}

@@ -11,7 +11,7 @@ public partial class EntityController : MonoBehaviour
   /// Shared coefficients for every countByType value. Each FuzzedInt must be created and read with
   /// this same instance, passed by ref.
   /// </summary>
-  static public FuzzingCoefficients countCoefficients = new FuzzingCoefficients{ random = 123456789, xor1 = 3287472563, xor2 = 3549484382 };
+  static public FuzzingCoefficients countCoefficients = new FuzzingCoefficients{ random = FAKE_RANDOM, xor1 = XOR1, xor2 = XOR2 };
   private static int m_awayUniqueId = 50000;
 
   public static int m_battleId = 0;
@@ -77,10 +77,10 @@ public partial class EntityController : MonoBehaviour
       {
         // Capacity is shared, so queues of every ground factory count, not just this one's.
         int queuedForMyQueueType = 0;
-        IList<EntityController> allMyQueueTypes = Main.GetInstance().tagQuery.Get(TagEnum.ground_factory);
-        foreach (EntityController myQueueType in allMyQueueTypes)
+        IList<EntityController> factories = Main.GetInstance().tagQuery.Get(TagEnum.ground_factory);
+        foreach (EntityController factory in factories)
         {
-          queuedForMyQueueType += myQueueType.GetEnqueuedTroopPopulation();
+          queuedForMyQueueType += factory.GetEnqueuedTroopPopulation();
         }
         // Example: 10 queued across all factories plus 40 trained, against a capacity of 50, gives
         // full.
@@ -92,10 +92,10 @@ public partial class EntityController : MonoBehaviour
         // Queues of all spell factories are summed, but the total is compared with this factory's
         // own queue capacity.
         int queuedForMyQueueType = 0;
-        IList<EntityController> allMyQueueTypes = Main.GetInstance().tagQuery.Get(TagEnum.spell_factory);
-        foreach (EntityController myQueueType in allMyQueueTypes)
+        IList<EntityController> factories = Main.GetInstance().tagQuery.Get(TagEnum.spell_factory);
+        foreach (EntityController factory in factories)
         {
-          queuedForMyQueueType += myQueueType.GetEnqueuedSpellCount();
+          queuedForMyQueueType += factory.GetEnqueuedSpellCount();
         }
         int ourCapacity = m_spellFactory.GetQueueCapacity();
         int totalQueued = queuedForMyQueueType + pm.GetTotalSpellCount();
@@ -107,7 +107,7 @@ public partial class EntityController : MonoBehaviour
       }
       else if (HasTag(TagEnum.mercenary_camp))
       {
-        using (ScopeProfiler p = new ScopeProfiler("EntityController:mercenary_camp.IsFull()", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
+        using (new ScopeProfiler("EntityController:mercenary_camp.IsFull()", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
         {
           // Only whole blocks count, rounding down. With a block size of 10, 25 mercenaries
           // against a cap of 30 gives 2 < 3, so the camp is not full.
@@ -126,10 +126,10 @@ public partial class EntityController : MonoBehaviour
       else if (HasTag(TagEnum.air_barracks))
       {
         int queuedForMyQueueType = 0;
-        IList<EntityController> allMyQueueTypes = Main.GetInstance().tagQuery.Get(TagEnum.air_barracks);
-        foreach (EntityController myQueueType in allMyQueueTypes)
+        IList<EntityController> factories = Main.GetInstance().tagQuery.Get(TagEnum.air_barracks);
+        foreach (EntityController factory in factories)
         {
-          queuedForMyQueueType += myQueueType.GetEnqueuedTroopPopulation();
+          queuedForMyQueueType += factory.GetEnqueuedTroopPopulation();
         }
         int totalQueued = queuedForMyQueueType + Main.GetInstance().troopMgr.GetTotalTroopPopulation(CapStat());
         return totalQueued >= Main.GetInstance().troopMgr.GetTroopCapacity(CapStat());
