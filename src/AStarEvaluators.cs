@@ -9,7 +9,7 @@ public class PathEvaluatorMgr
     public static TroopHomePathCostEvaluator TroopHomeEvaluator;
     public static WallSmashPathCostEvaluator WallSmashEvaluator;
     public static TravelerPathCostEvaluator TravelerEvaluator;
-    public static FauanaCostPathEvaluator FaunaEvaluator;
+    public static FaunaCostPathEvaluator FaunaEvaluator;
     public static DefenderPathCostEvaluator DefenderEvaluator;
     public static RoadPathCostEvaluator RoadEvaluator;
     public static WallPathCostEvaluator WallEvaluator;
@@ -20,7 +20,7 @@ public class PathEvaluatorMgr
         TroopEvaluator = new TroopPathCostEvaluator();
         WallSmashEvaluator = new WallSmashPathCostEvaluator();
         TravelerEvaluator = new TravelerPathCostEvaluator();
-        FaunaEvaluator = new FauanaCostPathEvaluator();
+        FaunaEvaluator = new FaunaCostPathEvaluator();
         DefenderEvaluator = new DefenderPathCostEvaluator();
         RoadEvaluator = new RoadPathCostEvaluator();
         WallEvaluator = new WallPathCostEvaluator();

@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class EmissaryPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public EmissaryPathCostEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// Every cell costs 1 whatever its codes, and steps add no diagonal penalty.
 	/// </summary>
@@ -16,7 +12,6 @@ public class EmissaryPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 
 	public int CalculateSingleNodeMoveCost(World world, NemesisPathing.AStarNode fromNode, NemesisPathing.AStarNode toNode, EntityController ec)
 	{
-		int cost = fromNode.CostFromStart + toNode.BaseCost;
-		return cost;
+		return fromNode.CostFromStart + toNode.BaseCost;
 	}
 }

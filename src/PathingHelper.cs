@@ -75,7 +75,7 @@ public class PathingHelper
 		m_allHelpers.Add(this);
 	}
 
-#region LifecyleMethods
+#region LifecycleMethods
 	
 	public void Start(EntityController gameObject, NemesisPathing.IPathCostEvaluator evaluator = null)
 	{
@@ -114,8 +114,7 @@ public class PathingHelper
 	/// </summary>
 	public void FindPathQueued(Vector3 fromPos, Vector3 toPos, IWaypointReceiver receiver, System.Action OnComplete)
 	{
-		FindPathRequest fpr = FindPathRequest.Get(this, fromPos, toPos, receiver, OnComplete);
-		m_findPathQueue.Enqueue(fpr); 
+		m_findPathQueue.Enqueue(FindPathRequest.Get(this, fromPos, toPos, receiver, OnComplete));
 	}
 
 	public static void ClearPathingQueues()

@@ -8,19 +8,15 @@ using UnityEngine;
 /// </summary>
 public class PriorityTree
 {
-	private PriorityTree.PriorityTreeNodeInternal[] m_nodes;
+	private PriorityTreeNodeInternal[] m_nodes;
 
 	private int m_nextIndex;
 
 	private int m_maxIndex;
 
-	private static Queue<PriorityTree.PriorityTreeNodeInternal> m_availableNodes;
+	private static Queue<PriorityTreeNodeInternal> m_availableNodes;
 
-	private static Queue<PriorityTree.PriorityTreeNodeInternal[]> m_availableNodeLists;
-
-	public PriorityTree()
-	{
-	}
+	private static Queue<PriorityTreeNodeInternal[]> m_availableNodeLists;
 
 	/// <summary>
 	/// An array already held is cleared and reused. If the pools were never set up, the method logs
@@ -34,26 +30,26 @@ public class PriorityTree
 		}
 		else
 		{
-			if (PriorityTree.m_availableNodes == null)
+			if (m_availableNodes == null)
 			{
 				DBG.Log("Too many pathing requests, increase total amount?", DBG.LogSeverity.ERROR);
 				return;
 			}
-			if (PriorityTree.m_availableNodeLists.Count == 0)
+			if (m_availableNodeLists.Count == 0)
 			{
 				DBG.Log("Too many pathing requests, increase total amount?", DBG.LogSeverity.ERROR);
-				this.m_nodes = new PriorityTree.PriorityTreeNodeInternal[PriorityTree.MAX_NODES_PER_TREE];
+				this.m_nodes = new PriorityTreeNodeInternal[MAX_NODES_PER_TREE];
 			}
 			else
 			{
-				this.m_nodes = PriorityTree.m_availableNodeLists.Dequeue();
+				this.m_nodes = m_availableNodeLists.Dequeue();
 			}
 		}
 		this.m_nextIndex = 0;
 		this.m_maxIndex = 0;
 		// The slot at m_nextIndex always holds a spare cleared node, so Push copies into it
 		// instead of allocating.
-		this.m_nodes[this.m_nextIndex] = PriorityTree.GetNewNode();
+		this.m_nodes[this.m_nextIndex] = GetNewNode();
 		this.ClearNode(this.m_nodes[this.m_nextIndex]);
 	}
 
@@ -62,7 +58,7 @@ public class PriorityTree
 	/// </summary>
 	public void ClearTree()
 	{
-		PriorityTree.m_availableNodeLists.Enqueue(this.m_nodes);
+		m_availableNodeLists.Enqueue(this.m_nodes);
 		this.m_nodes = null;
 	}
 
@@ -74,7 +70,7 @@ public class PriorityTree
 	{
 		for (int i = 0; i <= this.m_maxIndex; i++)
 		{
-			PriorityTree.ReleaseNode(this.m_nodes[i]);
+			ReleaseNode(this.m_nodes[i]);
 			this.m_nodes[i] = null;
 		}
 	}
@@ -109,8 +105,8 @@ public class PriorityTree
 			return new PriorityTreeNode
 			{
 				data = null,
-				key = 4294967295u,
-				priority = 2147483647
+				key = uint.MaxValue,
+				priority = int.MaxValue
 			};
 		}
 		PriorityTreeNode result;
@@ -158,7 +154,7 @@ public class PriorityTree
 	{
 		// At most MAX_NODES_PER_TREE - 1 entries fit, since the last array slot is reserved for
 		// the spare node.
-		if (this.m_nextIndex == PriorityTree.MAX_NODES_PER_TREE - 1)
+		if (this.m_nextIndex == MAX_NODES_PER_TREE - 1)
 		{
 			DBG.Log("Too many items added to Priority Tree", DBG.LogSeverity.ERROR);
 			return;
@@ -172,7 +168,7 @@ public class PriorityTree
 		// from the pool.
 		if (this.m_nodes[this.m_nextIndex] == null)
 		{
-			this.m_nodes[this.m_nextIndex] = PriorityTree.GetNewNode();
+			this.m_nodes[this.m_nextIndex] = GetNewNode();
 		}
 	}
 
@@ -183,7 +179,7 @@ public class PriorityTree
 	/// <summary>
 	/// 3600 / 4 = 900 nodes per emergency growth.
 	/// </summary>
-	public static int NUM_EMERGENCY_GROW_SIZE = PriorityTree.NUM_PREALLOCATED_NODES / 4;
+	public static int NUM_EMERGENCY_GROW_SIZE = NUM_PREALLOCATED_NODES / 4;
 
 	private static int MAX_PRI_TREES = 1;
 
@@ -191,21 +187,21 @@ public class PriorityTree
 
 	public static int NumTreesAvailable()
 	{
-		return PriorityTree.m_availableNodeLists.Count;
+		return m_availableNodeLists.Count;
 	}
 
 	public static int NumNodesAvailable()
 	{
-		return PriorityTree.m_availableNodes.Count;
+		return m_availableNodes.Count;
 	}
 
 	public static void IncreasePriNodes()
 	{
-		for (int i = 0; i < PriorityTree.NUM_EMERGENCY_GROW_SIZE; i++)
+		for (int i = 0; i < NUM_EMERGENCY_GROW_SIZE; i++)
 		{
-			PriorityTree.m_availableNodes.Enqueue(new PriorityTree.PriorityTreeNodeInternal());
+			m_availableNodes.Enqueue(new PriorityTreeNodeInternal());
 		}
-		PriorityTree.m_totalAllocatedNodes += PriorityTree.NUM_EMERGENCY_GROW_SIZE;
+		m_totalAllocatedNodes += NUM_EMERGENCY_GROW_SIZE;
 	}
 
 	/// <summary>
@@ -214,50 +210,49 @@ public class PriorityTree
 	/// </summary>
 	public static void StaticInit()
 	{
-		if (PriorityTree.m_totalAllocatedNodes != PriorityTree.NUM_PREALLOCATED_NODES)
+		if (m_totalAllocatedNodes != NUM_PREALLOCATED_NODES)
 		{
 			DBG.Log("Reinitializing PRI NODES");
-			if (PriorityTree.m_availableNodes == null)
+			if (m_availableNodes == null)
 			{
-				PriorityTree.m_availableNodes = new Queue<PriorityTree.PriorityTreeNodeInternal>(PriorityTree.NUM_PREALLOCATED_NODES);
+				m_availableNodes = new Queue<PriorityTreeNodeInternal>(NUM_PREALLOCATED_NODES);
 			}
-			if (PriorityTree.m_availableNodeLists == null)
+			if (m_availableNodeLists == null)
 			{
-				PriorityTree.m_availableNodeLists = new Queue<PriorityTree.PriorityTreeNodeInternal[]>();
+				m_availableNodeLists = new Queue<PriorityTreeNodeInternal[]>();
 			}
-			PriorityTree.m_availableNodes.Clear();
-			PriorityTree.m_availableNodeLists.Clear();
-			for (int i = 0; i < PriorityTree.NUM_PREALLOCATED_NODES; i++)
+			m_availableNodes.Clear();
+			m_availableNodeLists.Clear();
+			for (int i = 0; i < NUM_PREALLOCATED_NODES; i++)
 			{
-				PriorityTree.m_availableNodes.Enqueue(new PriorityTree.PriorityTreeNodeInternal());
+				m_availableNodes.Enqueue(new PriorityTreeNodeInternal());
 			}
-			PriorityTree.m_totalAllocatedNodes = PriorityTree.NUM_PREALLOCATED_NODES;
-			for (int j = 0; j < PriorityTree.MAX_PRI_TREES; j++)
+			m_totalAllocatedNodes = NUM_PREALLOCATED_NODES;
+			for (int j = 0; j < MAX_PRI_TREES; j++)
 			{
-				PriorityTree.m_availableNodeLists.Enqueue(new PriorityTree.PriorityTreeNodeInternal[PriorityTree.MAX_NODES_PER_TREE]);
+				m_availableNodeLists.Enqueue(new PriorityTreeNodeInternal[MAX_NODES_PER_TREE]);
 			}
 		}
 	}
 
-	private static PriorityTree.PriorityTreeNodeInternal GetNewNode()
+	private static PriorityTreeNodeInternal GetNewNode()
 	{
-		if (PriorityTree.m_availableNodes.Count > 0)
+		if (m_availableNodes.Count > 0)
 		{
-			PriorityTree.PriorityTreeNodeInternal pooledNode = PriorityTree.m_availableNodes.Dequeue();
-			return pooledNode;
+			return m_availableNodes.Dequeue();
 		}
 		// When the pool is empty, it grows by 900 and a fresh node is also returned, so the total
 		// rises by 901.
 		DBG.Log("Allocating more prinodes", DBG.LogSeverity.WARN);
-		PriorityTree.IncreasePriNodes();
-		PriorityTree.PriorityTreeNodeInternal extraNode = new PriorityTree.PriorityTreeNodeInternal();
-		PriorityTree.m_totalAllocatedNodes++;
+		IncreasePriNodes();
+		PriorityTreeNodeInternal extraNode = new PriorityTreeNodeInternal();
+		m_totalAllocatedNodes++;
 		return extraNode;
 	}
 
-	private static void ReleaseNode(PriorityTree.PriorityTreeNodeInternal node)
+	private static void ReleaseNode(PriorityTreeNodeInternal node)
 	{
-		PriorityTree.m_availableNodes.Enqueue(node);
+		m_availableNodes.Enqueue(node);
 	}
 
 	/// <summary>
@@ -310,9 +305,8 @@ public class PriorityTree
 	/// </summary>
 	public void UpdatePriorityByKeyIndex(int keyIndex, int priority)
 	{
-		int index = keyIndex;
-		this.m_nodes[index].priority = priority;
-		this.PerformUpHeap(index);
+		this.m_nodes[keyIndex].priority = priority;
+		this.PerformUpHeap(keyIndex);
 	}
 
 	public void UpdatePriority(uint key, int priority)
@@ -334,7 +328,7 @@ public class PriorityTree
 	/// </summary>
 	private void PerformUpHeap(int index)
 	{
-		PriorityTree.PriorityTreeNodeInternal newNode = PriorityTree.GetNewNode();
+		PriorityTreeNodeInternal newNode = GetNewNode();
 		this.CopyNode(this.m_nodes[index], newNode);
 		for (int i = this.GetParent(index); i != -1; i = this.GetParent(i))
 		{
@@ -346,7 +340,7 @@ public class PriorityTree
 			index = i;
 		}
 		this.CopyNode(newNode, this.m_nodes[index]);
-		PriorityTree.ReleaseNode(newNode);
+		ReleaseNode(newNode);
 	}
 
 	/// <summary>
@@ -354,7 +348,7 @@ public class PriorityTree
 	/// </summary>
 	private void PerformDownHeap(int index)
 	{
-		PriorityTree.PriorityTreeNodeInternal newNode = PriorityTree.GetNewNode();
+		PriorityTreeNodeInternal newNode = GetNewNode();
 		this.CopyNode(this.m_nodes[index], newNode);
 		for (int i = this.GetMinChild(index); i != -1; i = this.GetMinChild(i))
 		{
@@ -366,37 +360,37 @@ public class PriorityTree
 			index = i;
 		}
 		this.CopyNode(newNode, this.m_nodes[index]);
-		PriorityTree.ReleaseNode(newNode);
+		ReleaseNode(newNode);
 	}
 
 	/// <summary>
 	/// Values are copied, and node objects stay in their slots.
 	/// </summary>
-	private void CopyNode(PriorityTree.PriorityTreeNodeInternal source, PriorityTree.PriorityTreeNodeInternal dest)
+	private void CopyNode(PriorityTreeNodeInternal source, PriorityTreeNodeInternal dest)
 	{
 		dest.priority = source.priority;
 		dest.key = source.key;
 		dest.data = source.data;
 	}
 
-	private void CopyNodeToStruct(PriorityTree.PriorityTreeNodeInternal source, out PriorityTreeNode dest)
+	private void CopyNodeToStruct(PriorityTreeNodeInternal source, out PriorityTreeNode dest)
 	{
 		dest.priority = source.priority;
 		dest.key = source.key;
 		dest.data = source.data;
 	}
 
-	private void CopyNodeFromStruct(PriorityTreeNode source, PriorityTree.PriorityTreeNodeInternal dest)
+	private void CopyNodeFromStruct(PriorityTreeNode source, PriorityTreeNodeInternal dest)
 	{
 		dest.priority = source.priority;
 		dest.key = source.key;
 		dest.data = source.data;
 	}
 
-	private void ClearNode(PriorityTree.PriorityTreeNodeInternal inNode)
+	private void ClearNode(PriorityTreeNodeInternal inNode)
 	{
 		inNode.priority = int.MaxValue;
-		inNode.key = 4294967295u;
+		inNode.key = uint.MaxValue;
 		inNode.data = null;
 	}
 

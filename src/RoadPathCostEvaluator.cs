@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class RoadPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public RoadPathCostEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// A blocked cell with no gate, road or wall returns 1200 × the default at once, which skips
 	/// the Traced negation. Gate-only costs ×2, road or wall ×4, and unblocked cells ×2.

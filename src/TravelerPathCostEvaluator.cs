@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class TravelerPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public TravelerPathCostEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// Road halves the cost by integer division, so 3 becomes 1 and 1 becomes 0. Open ground costs
 	/// ×5 and buildings ×10, so a road cell is ten times cheaper than open ground.

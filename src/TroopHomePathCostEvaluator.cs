@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class TroopHomePathCostEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public TroopHomePathCostEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// Wall and building multipliers compound: a non-gate wall on a fully blocked building cell
 	/// costs 5 × 5 = 25 times the default, while a gate or a partially blocked building adds
@@ -51,7 +47,7 @@ public class TroopHomePathCostEvaluator : NemesisPathing.IPathCostEvaluator
 		// both ends are partial blocks.
 		if (deltaX != 0 && deltaY != 0)
 		{
-			cost += 40;
+			cost += NemesisPathing.Astar.BASE_NODE_DIAG_PENALTY;
 			if (fromNode.HasFlag(NemesisPathing.AStarNode.NodeFlag.PartialBlock) && toNode.HasFlag(NemesisPathing.AStarNode.NodeFlag.PartialBlock))
 			{
 				cost += 800;
@@ -61,7 +57,7 @@ public class TroopHomePathCostEvaluator : NemesisPathing.IPathCostEvaluator
 		{
 			// Grid coordinates are shifted by half the map size into centred world space; on a
 			// 100-wide map, x = 0 becomes -50.
-			Vector3 nodePos = new Vector3((float)(toNode.Coordinates.x - world.Width / 2), (float)(toNode.Coordinates.y - world.Height / 2), 0f);
+			Vector3 nodePos = new Vector3(toNode.Coordinates.x - world.Width / 2, toNode.Coordinates.y - world.Height / 2, 0f);
 			// A cell the entity cannot reach from its current body position stays allowed, but
 			// with a 2000 penalty.
 			if (!Util.CanMoveToNextWaypoint(ec.isobody.position, nodePos, true))

@@ -15,7 +15,7 @@ public class TroopHomeWaypointHelper : IWaypointReceiver
 {
     [SerializeField]
     private List<Vector3> m_waypoints;
-    private List<Vector3> db1;
+    private List<Vector3> m_debugWaypoints;
     [SerializeField]
     private bool m_allWaypointsAdded;
     private Vector3 m_nextMoveLocation;
@@ -60,7 +60,7 @@ public class TroopHomeWaypointHelper : IWaypointReceiver
         m_world = Main.GetInstance().m_world;
 
         m_waypoints = new List<Vector3>();
-        db1 = new List<Vector3>();
+        m_debugWaypoints = new List<Vector3>();
 
         m_allWaypoints = new List<Vector3>();
         this.ec = ec;
@@ -174,8 +174,7 @@ public class TroopHomeWaypointHelper : IWaypointReceiver
                     m_waypoints.Remove(m_waypoints[0]);
                 }
             }
-            var dist = Vector3.Distance(m_nextMoveLocation, ec.isobody.position);
-            m_distanceToTravel = dist;
+            m_distanceToTravel = Vector3.Distance(m_nextMoveLocation, ec.isobody.position);
             m_nextDirection = m_nextMoveLocation - ec.isobody.position;
             m_nextDirection.Normalize();
 
@@ -191,7 +190,7 @@ public class TroopHomeWaypointHelper : IWaypointReceiver
 
     public void ResetDebug()
     {
-        db1.Clear();
+        m_debugWaypoints.Clear();
     }
 
     void Reset()
@@ -323,10 +322,10 @@ public class TroopHomeWaypointHelper : IWaypointReceiver
             {
                 foreach (var w in m_waypoints)
                 {
-                    db1.Add(w);
+                    m_debugWaypoints.Add(w);
                 }
 
-                Util.VisualizePoints(db1, db1, Color.yellow);
+                Util.VisualizePoints(m_debugWaypoints, m_debugWaypoints, Color.yellow);
                 Util.VisualizePoints(m_allWaypoints, m_allWaypoints, Color.red);
             }
 
@@ -379,8 +378,7 @@ public class TroopHomeWaypointHelper : IWaypointReceiver
             // path to its last point.
             if (IsWaypointReached() || Util.AttackerRangeCheck(homeBase, gameObject, 1f))
             {
-                var t = TryToSetupNextWaypoint();
-                nonTrivialMove = t;
+                nonTrivialMove = TryToSetupNextWaypoint();
             }
             Move(gameObject, speed);
             m_isMoving = true;

@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class TroopPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public TroopPathCostEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// Multipliers compound: a non-gate wall on a fully blocked building cell costs 6 × 10 = 60
 	/// times the default. A blocked cell without a building costs only twice the default.
@@ -49,7 +45,7 @@ public class TroopPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 		// Diagonal steps pay 40 more, plus 800 when both ends are partial blocks.
 		if (deltaX != 0 && deltaY != 0)
 		{
-			cost += 40;
+			cost += NemesisPathing.Astar.BASE_NODE_DIAG_PENALTY;
 			if (fromNode.HasFlag(NemesisPathing.AStarNode.NodeFlag.PartialBlock) && toNode.HasFlag(NemesisPathing.AStarNode.NodeFlag.PartialBlock))
 			{
 				cost += 800;
@@ -58,7 +54,7 @@ public class TroopPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 		if (ec != null)
 		{
 			// The shift centres the grid on the origin; on a 64-high map, y = 10 becomes -22.
-			Vector3 nodePos = new Vector3((float)(toNode.Coordinates.x - world.Width / 2), (float)(toNode.Coordinates.y - world.Height / 2), 0f);
+			Vector3 nodePos = new Vector3(toNode.Coordinates.x - world.Width / 2, toNode.Coordinates.y - world.Height / 2, 0f);
 			if (!Util.CanMoveToNextWaypoint(ec.isobody.position, nodePos, true))
 			{
 				cost += 2000;

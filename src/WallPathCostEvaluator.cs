@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class WallPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public WallPathCostEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// A blocked cell holding only a road costs ×2 and a wall ×4. Any other blocked cell returns
 	/// 1200 × the default before the Traced check.

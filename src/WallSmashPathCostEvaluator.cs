@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class WallSmashPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public WallSmashPathCostEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// There is no Blocked branch, so only walls and buildings raise the cost. A non-gate wall on a
 	/// fully blocked building costs 6 × 10 = 60 times the default.
@@ -48,7 +44,7 @@ public class WallSmashPathCostEvaluator : NemesisPathing.IPathCostEvaluator
 		short deltaY = (short)(fromNode.Coordinates.y - toNode.Coordinates.y);
 		if (deltaX != 0 && deltaY != 0)
 		{
-			cost += 40;
+			cost += NemesisPathing.Astar.BASE_NODE_DIAG_PENALTY;
 			if (fromNode.HasFlag(NemesisPathing.AStarNode.NodeFlag.PartialBlock) && toNode.HasFlag(NemesisPathing.AStarNode.NodeFlag.PartialBlock))
 			{
 				cost += 400;

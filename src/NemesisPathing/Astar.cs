@@ -109,8 +109,7 @@ namespace NemesisPathing
         /// </summary>
         public Path FindPath(int xStart, int yStart, int xEnd, int yEnd, System.Action<Path> callback, EntityController ec, IPathCostEvaluator evaluator, AStarQueryOptions options = null)
         {
-            IPathCostEvaluator val = evaluator;
-            DBG.Assert(val != null, string.Empty);
+            DBG.Assert(evaluator != null, string.Empty);
 
             if (options == null)
             {
@@ -119,7 +118,7 @@ namespace NemesisPathing
             }
 
             bool completeInstantly = callback == null;
-            var context = InitiateQuery(val, completeInstantly);
+            var context = InitiateQuery(evaluator, completeInstantly);
 
             var startCoordinates = PopPair();
             startCoordinates.x = (short)xStart;
@@ -147,8 +146,7 @@ namespace NemesisPathing
         /// </summary>
         public Path FindPathImmed(int xStart, int yStart, int xEnd, int yEnd, System.Action<Path> callback, EntityController ec, IPathCostEvaluator evaluator, AStarQueryOptions options = null)
         {
-            IPathCostEvaluator val = evaluator;
-            DBG.Assert(val != null, string.Empty);
+            DBG.Assert(evaluator != null, string.Empty);
 
             if (options == null)
             {
@@ -157,7 +155,7 @@ namespace NemesisPathing
             }
 
             bool completeInstantly = callback == null;
-            var context = InitiateQuery(val, completeInstantly);
+            var context = InitiateQuery(evaluator, completeInstantly);
 
             var startCoordinates = PopPair();
             startCoordinates.x = (short)xStart;
@@ -186,7 +184,7 @@ namespace NemesisPathing
             while (enumerator.MoveNext())
             {
                 AStarNode node = enumerator.Current;
-                context.m_nodes[(int)node.Coordinates.x, (int)node.Coordinates.y] = null;
+                context.m_nodes[node.Coordinates.x, node.Coordinates.y] = null;
                 PushPair(node.Coordinates);
                 AStarNode.Free(node);
             }
@@ -363,18 +361,16 @@ namespace NemesisPathing
                 m_nodesComputedThisUpdate++;
                 nodesChecked++;
 
-                // remove worst node handle so far.
+                // take the open node with the lowest priority, i.e. the most promising one.
                 context.m_path.NodesChecked = nodesChecked;
                 PriorityTreeNode item = context.m_openList.Pop();
-                AStarNode worstNode = (AStarNode)item.data;
-                // Despite the name, this is the open node with the lowest priority, i.e. the most
-                // promising one.
-                bestNode = worstNode;
+                AStarNode currentNode = (AStarNode)item.data;
+                bestNode = currentNode;
                 
                 // check if we are not part of the destination and set as the destination if we are.
-                if (CloseEnoughToEnd(worstNode, end, options))
+                if (CloseEnoughToEnd(currentNode, end, options))
                 {
-                    ReconstructPath(context, worstNode);
+                    ReconstructPath(context, currentNode);
                     context.m_path.Valid = true;
                     context.m_path.Partial = false;
                     CompletePathRequest(context);
@@ -382,18 +378,18 @@ namespace NemesisPathing
                 }
 
                 // update current node as part of the path.
-                worstNode.SetFlag(AStarNode.NodeFlag.Closed, true);
+                currentNode.SetFlag(AStarNode.NodeFlag.Closed, true);
 
                 // keep the best partial path found so far.
                 if (options.ComputePartialPath)
                 {
                     // Partial progress is measured by the heuristic distance alone, not by total
                     // cost, so the kept partial path is the one ending nearest the target.
-                    int distanceToEnd = CalculateEstimatedCost(worstNode.Coordinates, end);
+                    int distanceToEnd = CalculateEstimatedCost(currentNode.Coordinates, end);
                     if (distanceToEnd < bestCost)
                     {
                         bestCost = distanceToEnd;
-                        bestNode = worstNode;
+                        bestNode = currentNode;
                         context.m_path.NodesChecked = nodesChecked;
                         ReconstructPath(context, bestNode);
                         context.m_path.Partial = true;
@@ -409,8 +405,8 @@ namespace NemesisPathing
 
                 XYPair tempPair = PopPair();
 
-                short xcoord = worstNode.Coordinates.x;
-                short ycoord = worstNode.Coordinates.y;
+                short xcoord = currentNode.Coordinates.x;
+                short ycoord = currentNode.Coordinates.y;
 
                 for (int yit = -1; yit < 2; ++yit)
                 {
@@ -420,7 +416,7 @@ namespace NemesisPathing
                         tempPair.y = (short)(ycoord + yit);
 
                         // Skips out-of-grid cells and the centre cell, leaving up to 8 neighbours.
-                        if (tempPair.x < 0 || tempPair.y < 0 || tempPair.x >= m_world.Width || tempPair.y >= m_world.Height || (tempPair.x == worstNode.Coordinates.x && tempPair.y == worstNode.Coordinates.y))
+                        if (tempPair.x < 0 || tempPair.y < 0 || tempPair.x >= m_world.Width || tempPair.y >= m_world.Height || (tempPair.x == currentNode.Coordinates.x && tempPair.y == currentNode.Coordinates.y))
                             continue;
 
                         // skip over nodes that are outside of the specified radius.
@@ -442,17 +438,17 @@ namespace NemesisPathing
                         // only the neighbours of the start node are evaluated with the entity controller.
                         int updatedMovementCost;
 
-                        if ( initNode == worstNode )
+                        if ( initNode == currentNode )
                         {
                             // The entity controller is passed only on the first expansion, so
                             // per-unit checks such as the defender's waypoint test apply only to
                             // the first step.
-                            updatedMovementCost = context.m_evaluator.CalculateSingleNodeMoveCost(m_world, worstNode, child, ec);
+                            updatedMovementCost = context.m_evaluator.CalculateSingleNodeMoveCost(m_world, currentNode, child, ec);
                         }
                         else
                         {
                             // don't need to go into FAUNA code with entity controller.
-                            updatedMovementCost = context.m_evaluator.CalculateSingleNodeMoveCost(m_world, worstNode, child, null);
+                            updatedMovementCost = context.m_evaluator.CalculateSingleNodeMoveCost(m_world, currentNode, child, null);
                         }
 
                         int originalMoveCost = child.CostFromStart;
@@ -461,7 +457,7 @@ namespace NemesisPathing
                         if ((child.HasFlag(AStarNode.NodeFlag.Closed)) || (updatedMovementCost >= originalMoveCost))
                             continue;
 
-                        child.ArrivedFromCoordinates = worstNode.Coordinates;
+                        child.ArrivedFromCoordinates = currentNode.Coordinates;
                         child.CostFromStart = updatedMovementCost;
                         // CostToEnd here holds the full f-score (g + h), whereas the start node
                         // stores only h; both are used as open-list priority.
@@ -469,7 +465,7 @@ namespace NemesisPathing
 
                         // NOTE we need to track the pri tree key => node cost
                         int nodeKeyIndex = context.m_openList.FindKeyIndex(tempPair.hash);
-                        bool nodeFound = (nodeKeyIndex == -1) ? false : true;
+                        bool nodeFound = nodeKeyIndex != -1;
                         if (!nodeFound)
                         {
                             PriorityTreeNode newChildItem;
@@ -525,7 +521,7 @@ namespace NemesisPathing
             AStarNode pos = node;
             while (pos.ArrivedFromCoordinates != null)
             {
-                pos = context.m_nodes[(int)pos.ArrivedFromCoordinates.x, (int)pos.ArrivedFromCoordinates.y];
+                pos = context.m_nodes[pos.ArrivedFromCoordinates.x, pos.ArrivedFromCoordinates.y];
 
                 if (pos.HasFlag(AStarNode.NodeFlag.Wall))
                 {
@@ -545,7 +541,6 @@ namespace NemesisPathing
                 context.m_path.PushNode(pos.Coordinates);
             }
             context.m_path.Start = context.m_path.GetNodes().Peek();
-            return;
         }
 
         /// <summary>
@@ -558,16 +553,15 @@ namespace NemesisPathing
 
             if (simpleApproximation)
             {
-                int xdiff = (end.x > start.x) ? (end.x - start.x) : (start.x - end.x);
-                xdiff += (end.y > start.y) ? (end.y - start.y) : (start.y - end.y);
-                int retVal = xdiff * BASE_NODE_COST;
-                return retVal;
+                int manhattanDistance = (end.x > start.x) ? (end.x - start.x) : (start.x - end.x);
+                manhattanDistance += (end.y > start.y) ? (end.y - start.y) : (start.y - end.y);
+                return manhattanDistance * BASE_NODE_COST;
             }
 
             Vector3 startPos = new Vector3(start.x, start.y, 0);
             Vector3 endPos = new Vector3(end.x, end.y, 0);
             float distance = Vector3.Distance(startPos, endPos);
-            return (int)(distance * 100);
+            return (int)(distance * BASE_NODE_COST);
         }
 
         /// <summary>

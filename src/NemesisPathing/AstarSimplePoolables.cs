@@ -26,8 +26,7 @@ namespace NemesisPathing
         {
             if (m_poolStack.Count > 0)
                 return m_poolStack.Pop();
-            T newItem = new T();
-            return newItem;
+            return new T();
         }
 
         /// <summary>

@@ -1,11 +1,7 @@
 using UnityEngine;
 
-public class FauanaCostPathEvaluator : NemesisPathing.IPathCostEvaluator
+public class FaunaCostPathEvaluator : NemesisPathing.IPathCostEvaluator
 {
-	public FauanaCostPathEvaluator()
-	{
-	}
-
 	/// <summary>
 	/// The checks are first-match: NoTroopZone or Blocked beats Expansion, which beats Road. A
 	/// partial expansion halves the cost by integer division, so 5 becomes 2.
