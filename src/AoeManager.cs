@@ -106,16 +106,16 @@ public class AoeManager
 
 	public void UnregisterAoeSource(EntityController obj)
 	{
-		AoeSource value;
-		if (!m_Sources.TryGetValue(obj, out value))
+		AoeSource source;
+		if (!m_Sources.TryGetValue(obj, out source))
 		{
 			DBG.Log("Attempting to remove an AOE source that is not tracked: " + obj.name, DBG.LogSeverity.ERROR, DBG.Category.System);
 			return;
 		}
 		// This must run before ReleaseSource, because the pool resetter clears ec, which
 		// RemoveFromWorld reads.
-		RemoveFromWorld(value);
-		ReleaseSource(value);
+		RemoveFromWorld(source);
+		ReleaseSource(source);
 	}
 
 	public void UnregisterAoeReceiver(EntityController sourceObj, EntityController aoeReceiver)
@@ -123,12 +123,12 @@ public class AoeManager
 		try
 		{
 			AoeSource aoeSource = m_Sources[sourceObj];
-			int num = aoeSource.receiverList.IndexOfKey(aoeReceiver.uniqueId);
-			if (num != -1)
+			int receiverIndex = aoeSource.receiverList.IndexOfKey(aoeReceiver.uniqueId);
+			if (receiverIndex != -1)
 			{
-				uint last_used_dist = aoeSource.receiverList.Values[num].last_used_dist;
+				uint last_used_dist = aoeSource.receiverList.Values[receiverIndex].last_used_dist;
 				aoeSource.receivers.Remove(last_used_dist);
-				aoeSource.receiverList.RemoveAt(num);
+				aoeSource.receiverList.RemoveAt(receiverIndex);
 			}
 		}
 		catch (KeyNotFoundException)
@@ -159,26 +159,26 @@ public class AoeManager
 			AoeSource aoeSource = m_Sources[sourceObj];
 			if (IsValidTarget(aoeSource.targets, aoeReceiver))
 			{
-				Vector2 a = new Vector2(aoeReceiver.isobody.position.x, aoeReceiver.isobody.position.y);
-				Vector2 b = new Vector2(sourceObj.isobody.position.x, sourceObj.isobody.position.y);
+				Vector2 receiverPos = new Vector2(aoeReceiver.isobody.position.x, aoeReceiver.isobody.position.y);
+				Vector2 sourcePos = new Vector2(sourceObj.isobody.position.x, sourceObj.isobody.position.y);
 				// The Vector2 values widen to Vector3 with z = 0, so this is the distance in the
 				// x/y plane.
-				float f = Vector3.Distance(a, b);
+				float distance = Vector3.Distance(receiverPos, sourcePos);
 				// A receiver at exactly max_range is kept.
-				if (!(f > aoeSource.max_range))
+				if (!(distance > aoeSource.max_range))
 				{
 					// Sort key packs the distance in thousandths into the high 16 bits and adds
 					// uniqueId, so receivers sort by distance with the id breaking ties. For
 					// example, 2.5 gives 2500 << 16 = 163840000, and with id 7 the key is
 					// 163840007. The order holds only while the id is below 65536 and the distance
 					// below 65.536.
-					uint last_used_dist = ((uint)(f * 1000f) << 16) + (uint)aoeReceiver.uniqueId;
-					ReceiverData value = default(ReceiverData);
-					value.obj = aoeReceiver;
-					value.last_used_dist = last_used_dist;
+					uint last_used_dist = ((uint)(distance * 1000f) << 16) + (uint)aoeReceiver.uniqueId;
+					ReceiverData receiverData = default(ReceiverData);
+					receiverData.obj = aoeReceiver;
+					receiverData.last_used_dist = last_used_dist;
 					// receiverList is added first, so a repeated uniqueId throws before receivers
 					// changes, and the catch below logs it.
-					m_Sources[sourceObj].receiverList.Add(aoeReceiver.uniqueId, value);
+					m_Sources[sourceObj].receiverList.Add(aoeReceiver.uniqueId, receiverData);
 					m_Sources[sourceObj].receivers.Add(last_used_dist, aoeReceiver);
 				}
 			}
@@ -228,8 +228,8 @@ public class AoeManager
 				}
 				// Order uses the stored distance, but the minimum range is checked against current
 				// positions.
-				float num = Util.Vec3HoriDist(entityController.isobody.position, source.isobody.position);
-				if (num > minRange)
+				float distance = Util.Vec3HoriDist(entityController.isobody.position, source.isobody.position);
+				if (distance > minRange)
 				{
 					return entityController;
 				}
@@ -241,17 +241,17 @@ public class AoeManager
 	public EntityController GetFarthestReceiverInRange(EntityController source, float minRange, bool ignoreStealth = false)
 	{
 		AoeSource aoeSource = m_Sources[source];
-		for (int num = aoeSource.receivers.Count - 1; num >= 0; num--)
+		for (int i = aoeSource.receivers.Count - 1; i >= 0; i--)
 		{
-			EntityController entityController = aoeSource.receivers.Values[num];
+			EntityController entityController = aoeSource.receivers.Values[i];
 			if (!entityController.IsDead())
 			{
 				if (ignoreStealth && entityController.IsStealth())
 				{
 					continue;
 				}
-				float num2 = Util.Vec3HoriDist(entityController.isobody.position, source.isobody.position);
-				if (num2 > minRange)
+				float distance = Util.Vec3HoriDist(entityController.isobody.position, source.isobody.position);
+				if (distance > minRange)
 				{
 					return entityController;
 				}
@@ -300,14 +300,14 @@ public class AoeManager
 	{
 		World world = Main.GetInstance().m_world;
 		Vector3 position = source.ec.isobody.position;
-		int num = world.GamePosToWorldPosX(position);
-		int num2 = world.GamePosToWorldPosY(position);
+		int centerX = world.GamePosToWorldPosX(position);
+		int centerY = world.GamePosToWorldPosY(position);
 		// Radius in cells is the truncated max_range plus one. For example, 3.7 gives 4, which
 		// covers a 9x9 block clipped to valid cells.
-		int num3 = (int)source.max_range + 1;
-		for (int i = num2 - num3; i <= num2 + num3; i++)
+		int radius = (int)source.max_range + 1;
+		for (int i = centerY - radius; i <= centerY + radius; i++)
 		{
-			for (int j = num - num3; j <= num + num3; j++)
+			for (int j = centerX - radius; j <= centerX + radius; j++)
 			{
 				if (world.IsValid(j, i))
 				{
@@ -323,12 +323,12 @@ public class AoeManager
 		// Cells come from the current position, so they match AddToWorld only if the source has
 		// not moved since registration.
 		Vector3 position = source.ec.isobody.position;
-		int num = world.GamePosToWorldPosX(position);
-		int num2 = world.GamePosToWorldPosY(position);
-		int num3 = (int)source.max_range + 1;
-		for (int i = num2 - num3; i <= num2 + num3; i++)
+		int centerX = world.GamePosToWorldPosX(position);
+		int centerY = world.GamePosToWorldPosY(position);
+		int radius = (int)source.max_range + 1;
+		for (int i = centerY - radius; i <= centerY + radius; i++)
 		{
-			for (int j = num - num3; j <= num + num3; j++)
+			for (int j = centerX - radius; j <= centerX + radius; j++)
 			{
 				if (world.IsValid(j, i))
 				{

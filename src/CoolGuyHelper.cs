@@ -43,11 +43,11 @@ public class CoolGuyHelper
 		};
 	}
 
-	public void SetLevel(int num)
+	public void SetLevel(int level)
 	{
 		// Any call switches to perf test mode, and tap handling then stops for good.
 		m_state = STATE_PERF_TEST;
-		m_level = num;
+		m_level = level;
 		if(m_level == 0)
 		{
 			// Level 0 is red, level 1 is blue, and any other level is yellow.

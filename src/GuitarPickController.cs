@@ -79,24 +79,24 @@ public class GuitarPickController : MonoBehaviour
 				{
 					// Harvest is blocked. Troops get an over-cap bubble, while UNKNOWN resource
 					// types fall through with no feedback.
-					TagEnum tagEnum = this.m_ecPickIsAttachedTo.GetHarvestResourceType();
-					if (tagEnum == TagEnum.TROOPS)
+					TagEnum resourceType = this.m_ecPickIsAttachedTo.GetHarvestResourceType();
+					if (resourceType == TagEnum.TROOPS)
 					{
 						this.m_ecPickIsAttachedTo.AddBubbleText(Main.GetInstance().miscMessagesMgr.GetWithLoc("troop_over_cap"));
 					}
-					else if (tagEnum != TagEnum.UNKNOWN)
+					else if (resourceType != TagEnum.UNKNOWN)
 					{
 						// The tutorial for a full food or gold store runs only while
 						// STAT_FTUE_RESOURCES is below 1. The stat is raised right after, so the
 						// tutorial plays once.
 						if (this.m_ecPickIsAttachedTo.pm.GetTotalStat(TagEnum.STAT_FTUE_RESOURCES) < 1)
 						{
-							if (tagEnum == TagEnum.FOOD)
+							if (resourceType == TagEnum.FOOD)
 							{
 								RailsMgr.Instance.Go("food_cap", true);
 								this.m_ecPickIsAttachedTo.pm.SimAdd(TagEnum.STAT_FTUE_RESOURCES, 1);
 							}
-							else if (tagEnum == TagEnum.GOLD)
+							else if (resourceType == TagEnum.GOLD)
 							{
 								RailsMgr.Instance.Go("gold_cap", true);
 								this.m_ecPickIsAttachedTo.pm.SimAdd(TagEnum.STAT_FTUE_RESOURCES, 1);
@@ -128,130 +128,130 @@ public class GuitarPickController : MonoBehaviour
 
 	public static GuitarPickController InstantiateGuitarPick(EntityController entityController, GuitarPick.Icon icon)
 	{
-		UIPrefabFactory uIPrefabFactory = WinMgr.GetInstance().uiPrefabs;
+		UIPrefabFactory uiPrefabs = WinMgr.GetInstance().uiPrefabs;
 		GameObject gameObject;
 		switch (icon)
 		{
 		case GuitarPick.Icon.Gold:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.goldGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.goldGuitarPick);
 			break;
 		case GuitarPick.Icon.Food:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.foodGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.foodGuitarPick);
 			break;
 		case GuitarPick.Icon.Oil:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.oilGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.oilGuitarPick);
 			break;
 		case GuitarPick.Icon.Battle:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.battleGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.battleGuitarPick);
 			break;
 		case GuitarPick.Icon.Treasure:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.treasureGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.treasureGuitarPick);
 			break;
 		case GuitarPick.Icon.Colosseum:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.colosseumGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.colosseumGuitarPick);
 			break;
 		case GuitarPick.Icon.Terracotta:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.terracottaGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.terracottaGuitarPick);
 			break;
 		case GuitarPick.Icon.Age:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.ageGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.ageGuitarPick);
 			break;
 		case GuitarPick.Icon.Expansion:
 			// Expansion reuses the clear prefab, and League uses the boat prefab.
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.clearGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.clearGuitarPick);
 			break;
 		case GuitarPick.Icon.FTUE:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.FTUEGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.FTUEGuitarPick);
 			break;
 		case GuitarPick.Icon.Armory:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.armoryGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.armoryGuitarPick);
 			break;
 		case GuitarPick.Icon.University:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.universityGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.universityGuitarPick);
 			break;
 		case GuitarPick.Icon.Library:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.libraryGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.libraryGuitarPick);
 			break;
 		case GuitarPick.Icon.Emissary:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.emissaryGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.emissaryGuitarPick);
 			break;
 		case GuitarPick.Icon.League:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.boatGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.boatGuitarPick);
 			break;
 		case GuitarPick.Icon.Mercenary:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.mercenaryGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.mercenaryGuitarPick);
 			break;
 		case GuitarPick.Icon.RearmTrap:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.rearmTrapGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.rearmTrapGuitarPick);
 			break;
 		case GuitarPick.Icon.Brandenburg:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.brandenburgGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.brandenburgGuitarPick);
 			break;
 		case GuitarPick.Icon.Vault:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.vaultGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.vaultGuitarPick);
 			break;
 		case GuitarPick.Icon.Event_Ninja_Camp:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.ninjaCampGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.ninjaCampGuitarPick);
 			break;
 		case GuitarPick.Icon.Event_Present_Workshop:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.GiftGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.GiftGuitarPick);
 			break;
 		case GuitarPick.Icon.Event_Genghiskhan_Building:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.GenghisGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.GenghisGuitarPick);
 			break;
 		case GuitarPick.Icon.Event_French_Consulate:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.VoltigeurGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.VoltigeurGuitarPick);
 			break;
 		case GuitarPick.Icon.Expedition:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.expeditionGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.expeditionGuitarPick);
 			break;
 		case GuitarPick.Icon.Event_Zulu_Camp:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.ZuluGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.ZuluGuitarPick);
 			break;
 		case GuitarPick.Icon.Event_Night_Witch:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.NightWitchGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.NightWitchGuitarPick);
 			break;
 		case GuitarPick.Icon.AssignedGeneral:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.assignedGeneral);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.assignedGeneral);
 			break;
 		case GuitarPick.Icon.Loot:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.lootGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.lootGuitarPick);
 			break;
 		case GuitarPick.Icon.Hourglass:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.hourglassGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.hourglassGuitarPick);
 			break;
 		case GuitarPick.Icon.Mysterious_Fragment:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.mysteriousFragmentGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.mysteriousFragmentGuitarPick);
 			break;
 		case GuitarPick.Icon.Museum_Artifact_Upgrade:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.museumArtifactGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.museumArtifactGuitarPick);
 			break;
 		case GuitarPick.Icon.Crown:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.crownGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.crownGuitarPick);
 			break;
 		case GuitarPick.Icon.New_Treasure_Pass:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.newCrownPassGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.newCrownPassGuitarPick);
 			break;
 		case GuitarPick.Icon.Marco_Polo:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.marcoPoloGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.marcoPoloGuitarPick);
 			break;
 		case GuitarPick.Icon.Treasure_Pass:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.treasurePassGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.treasurePassGuitarPick);
 			break;
 		case GuitarPick.Icon.Video:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.videoGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.videoGuitarPick);
 			break;
 		case GuitarPick.Icon.Speed_Up:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.speedUpGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.speedUpGuitarPick);
 			break;
 		case GuitarPick.Icon.Rubies:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.rubiesGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.rubiesGuitarPick);
 			break;
 		case GuitarPick.Icon.Satellites:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.satellitesGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.satellitesGuitarPick);
 			break;
 		case GuitarPick.Icon.Lotus_Temple:
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(uIPrefabFactory.lotusTempleGuitarPick);
+			gameObject = UnityEngine.Object.Instantiate<GameObject>(uiPrefabs.lotusTempleGuitarPick);
 			break;
 		// Reached only by casts to values outside the enum.
 		default:
@@ -259,10 +259,10 @@ public class GuitarPickController : MonoBehaviour
 		}
 		// The prefab must carry a GuitarPickController, or this returns null and the next line
 		// throws.
-		GuitarPickController component = gameObject.GetComponent<GuitarPickController>();
-		component.icon = icon;
-		component.Init(entityController);
-		return component;
+		GuitarPickController guitarPick = gameObject.GetComponent<GuitarPickController>();
+		guitarPick.icon = icon;
+		guitarPick.Init(entityController);
+		return guitarPick;
 	}
 
 	/// <summary>
@@ -291,16 +291,16 @@ public class GuitarPickController : MonoBehaviour
 	public void SetIcon(string icon)
 	{
 		// Each prefab needs a child named IconSprite with a UISprite.
-		UISprite uISprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
-		uISprite.SetUISpriteNameUsingXmlId(icon, false);
+		UISprite iconSprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
+		iconSprite.SetUISpriteNameUsingXmlId(icon, false);
 	}
 
 	public void SetGeneralIcon(string icon)
 	{
-		UISprite uISprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
-		uISprite.SetUISpriteNameUsingXmlId(icon, false);
+		UISprite iconSprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
+		iconSprite.SetUISpriteNameUsingXmlId(icon, false);
 		// General icons are scaled to 75% of pixel-perfect size and league icons to 60%.
-		WinMgr.MakePixelPerfectTimesPercent(uISprite, 0.75f);
+		WinMgr.MakePixelPerfectTimesPercent(iconSprite, 0.75f);
 	}
 
 	public void SetShieldLabel(string message)
@@ -310,8 +310,8 @@ public class GuitarPickController : MonoBehaviour
 
 	public void SetLeagueIcon(string icon)
 	{
-		UISprite uISprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
-		uISprite.SetUISpriteNameUsingXmlId(icon, false);
-		WinMgr.MakePixelPerfectTimesPercent(uISprite, 0.6f);
+		UISprite iconSprite = base.gameObject.transform.Find("IconSprite").GetComponent<UISprite>();
+		iconSprite.SetUISpriteNameUsingXmlId(icon, false);
+		WinMgr.MakePixelPerfectTimesPercent(iconSprite, 0.6f);
 	}
 }

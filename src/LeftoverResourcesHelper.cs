@@ -87,23 +87,23 @@ public class LeftoverResourcesHelper {
   }
 
   public void DoHarvest() {
-    // Despite its name, amountResourcesLeft holds what SimAdd accepted, e.g. 500 in the pile and
-    // room for 300 leaves 200 in the pile.
-    int amountResourcesLeft = m_resources - this.ec.pm.SimAdd(m_resourceKey, m_resources);
+    // What SimAdd accepted, e.g. 500 in the pile and room for 300 harvests 300 and leaves 200 in
+    // the pile.
+    int amountHarvested = m_resources - this.ec.pm.SimAdd(m_resourceKey, m_resources);
 
-    string bubbleText = NumericFormatter.ToDelimitedString(amountResourcesLeft) + UIMarkup.GetResourceTextIcon(m_resourceKey);
+    string bubbleText = NumericFormatter.ToDelimitedString(amountHarvested) + UIMarkup.GetResourceTextIcon(m_resourceKey);
 
     // Nothing is subtracted when SimAdd accepted zero, so the pile stays whole.
-    if (amountResourcesLeft != 0) {
-      m_resources = m_resources - amountResourcesLeft;
+    if (amountHarvested != 0) {
+      m_resources = m_resources - amountHarvested;
     }
 
     if (m_resourceKey == TagEnum.GOLD) {
-      Util.fireGoldParticles(ec, amountResourcesLeft);
+      Util.fireGoldParticles(ec, amountHarvested);
     } else if (m_resourceKey == TagEnum.OIL) {
-      Util.fireOilParticles(ec, amountResourcesLeft);
+      Util.fireOilParticles(ec, amountHarvested);
     }  else {
-      Util.fireFoodParticles(ec, amountResourcesLeft);
+      Util.fireFoodParticles(ec, amountHarvested);
     }
 
     ec.AddBubbleText(bubbleText);
@@ -111,7 +111,7 @@ public class LeftoverResourcesHelper {
     // wonder code to handle achievement counting for wonder of world
     IList<EntityController> wonders = Main.GetInstance().tagQuery.Get(TagEnum.wonder);
     foreach (EntityController wonder in wonders) {
-      wonder.ProcessWonderPower(new WonderHelper.IncomingData(TagEnum.wonder_harvest, m_resourceKey, amountResourcesLeft));
+      wonder.ProcessWonderPower(new WonderHelper.IncomingData(TagEnum.wonder_harvest, m_resourceKey, amountHarvested));
     }
 
     // Only a fully emptied pile fades early; a partly drained one waits for its lifetime.

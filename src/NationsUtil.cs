@@ -37,15 +37,15 @@ public static class NationsUtil
         }
 
         // Create a default key so we don't crash the GUI
-        NationUtilData jnk = new NationUtilData();
-        jnk.descriptionText = "default";
-        jnk.shortDesc = "default";
-        jnk.uniqueUnit = "default";
-        jnk.displayName = "default";
-        jnk.prefix = string.Empty;
+        NationUtilData defaultData = new NationUtilData();
+        defaultData.descriptionText = "default";
+        defaultData.shortDesc = "default";
+        defaultData.uniqueUnit = "default";
+        defaultData.displayName = "default";
+        defaultData.prefix = string.Empty;
         // Added after the loop, so the config must not itself define a DEFAULT nation or Add
         // throws.
-        m_nationData.Add(TagEnum.DEFAULT, jnk);
+        m_nationData.Add(TagEnum.DEFAULT, defaultData);
 
         initComplete = true;
     }

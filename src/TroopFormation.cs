@@ -312,9 +312,9 @@ public class TroopFormation
     /// <param name="troop">The troop to request the position for</param>
     private Vector3 RequestPositionInFormation(EntityController troop, MethodToFormation methodToFormation)
     {
-        bool isQuinSuryen = m_troopCamp.entityId == TagEnum.wonder_terra_cotta_army;
+        bool isTerraCottaArmy = m_troopCamp.entityId == TagEnum.wonder_terra_cotta_army;
         // The terra cotta army allows 4 columns per row; other camps use the global limit.
-        int troopCampMaxColumnsPerRow = isQuinSuryen ? 4 : GlobalVars.TROOP_CAMP_MAX_COLUMNS_PER_ROW;
+        int troopCampMaxColumnsPerRow = isTerraCottaArmy ? 4 : GlobalVars.TROOP_CAMP_MAX_COLUMNS_PER_ROW;
 
         // Request the next column position
         if (++m_column >= troopCampMaxColumnsPerRow)
@@ -328,7 +328,7 @@ public class TroopFormation
         Vector3 result = m_spawnPosition + new Vector3(m_column * m_offset.x, 0, 0);
         // In the terra cotta army, columns 2 and 3 jump past the middle by 1.1 times the camp's
         // half-width.
-        if (isQuinSuryen && m_column >= 2)
+        if (isTerraCottaArmy && m_column >= 2)
         {
             result.x += 1.1f * m_troopCamp.GetBounds().extents.x;
         }

@@ -7,9 +7,9 @@ using System.Collections.Generic;
 /// </summary>
 public class WorldWarPlanMgr
 {
-    const int FAKE_RANDOM = unchecked(123456789);
-    const UInt32 XOR1 = unchecked(3851562541);
-    const UInt32 XOR2 = unchecked(2484461041);
+    const int FAKE_RANDOM = 123456789;
+    const UInt32 XOR1 = 3851562541;
+    const UInt32 XOR2 = 2484461041;
 
     int allianceID;
     /// <summary>
