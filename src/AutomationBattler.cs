@@ -149,7 +149,7 @@ public class AutomationBattler : AutomationStateMachine
     private AttackHistoryData m_attackHistoryEntry;
     private List<AutomationGUI.BattleSlotInfo> m_troopSlots;
     private List<AutomationGUI.BattleSlotInfo> m_offensiveSpellSlots;
-    private List<AutomationGUI.BattleSlotInfo> m_defenseiveSpellSlots;
+    private List<AutomationGUI.BattleSlotInfo> m_defensiveSpellSlots;
     private List<AutomationGUI.BattleSlotInfo> m_uniqueSlots;
     private VerificationData m_verificationData;
 
@@ -159,8 +159,8 @@ public class AutomationBattler : AutomationStateMachine
 
     public override void InitializeStates()
     {
-        delStateEvent createAccount = new delStateEvent(SelectBarracks);
-        AddState((int)StateNames.SelectBarracks, createAccount);
+        delStateEvent selectBarracks = new delStateEvent(SelectBarracks);
+        AddState((int)StateNames.SelectBarracks, selectBarracks);
 
         delStateEvent trainTroops = new delStateEvent(InvokeTrainTroopWin);
         AddState((int)StateNames.InvokeTrainWin, trainTroops);
@@ -260,9 +260,7 @@ public class AutomationBattler : AutomationStateMachine
 
     private bool IsPastLoadingThreshold()
     {
-        bool returnValue = false;
-
-        return returnValue;
+        return false;
     }
 
     //#########################################
@@ -326,7 +324,7 @@ public class AutomationBattler : AutomationStateMachine
             int totalQueued = queuedSpells + SpellMgr.instance.GetTotalSpellCount();
             if (totalQueued < queueCap)
             {
-                // Random.Range with int arguments excludes the upper bound, so any TagSlots value
+                // Random.Range with int arguments excludes the upper bound, so any TacticSlots value
                 // can be picked, including the last.
                 System.Array values = System.Enum.GetValues(typeof(AutomationGUI.TacticSlots));
                 AutomationGUI.QueueTactic((AutomationGUI.TacticSlots)values.GetValue(Random.Range(0, values.Length)));
@@ -562,7 +560,7 @@ public class AutomationBattler : AutomationStateMachine
         m_uniqueSlots = new List<AutomationGUI.BattleSlotInfo>();
         m_troopSlots = new List<AutomationGUI.BattleSlotInfo>();
         m_offensiveSpellSlots = new List<AutomationGUI.BattleSlotInfo>();
-        m_defenseiveSpellSlots = new List<AutomationGUI.BattleSlotInfo>();
+        m_defensiveSpellSlots = new List<AutomationGUI.BattleSlotInfo>();
         
         foreach (AutomationGUI.BattleSlotInfo slotInfo in battleSlots)
         {
@@ -577,7 +575,7 @@ public class AutomationBattler : AutomationStateMachine
                     m_offensiveSpellSlots.Add(slotInfo);
                 break;
                 case (AutomationGUI.BattleSlotType.CastOnAllyTroopSpell):
-                    m_defenseiveSpellSlots.Add(slotInfo);
+                    m_defensiveSpellSlots.Add(slotInfo);
                 break;
                 case (AutomationGUI.BattleSlotType.DonatedTroop):
                 case (AutomationGUI.BattleSlotType.General):
@@ -703,14 +701,14 @@ public class AutomationBattler : AutomationStateMachine
     private StateExecuteResult CastDefensiveSpells()
     {
         StateExecuteResult stateResult = new StateExecuteResult();
-        if (m_defenseiveSpellSlots.Count == 0)
+        if (m_defensiveSpellSlots.Count == 0)
         {
             stateResult.m_success = true;
             FrameSkips = 800;
             SetState((int)StateNames.ReturnHome);
             return stateResult;
         }
-        else if (SetSpellSlot(m_defenseiveSpellSlots))
+        else if (SetSpellSlot(m_defensiveSpellSlots))
         {
             Vector3 targetPos = AutomationUtil.GetRandomAllyTroopPosition();
             if (targetPos != Vector3.zero)
@@ -720,7 +718,7 @@ public class AutomationBattler : AutomationStateMachine
             }
             else
             {
-                m_defenseiveSpellSlots.Remove(m_currentSpellSlot);
+                m_defensiveSpellSlots.Remove(m_currentSpellSlot);
             }
         }
         return stateResult;
@@ -864,16 +862,13 @@ public class AutomationBattler : AutomationStateMachine
     /// 0..1. For example, a count of 1000 at deltaTime 0.02 gives t 0.2 and -1 + 0.2 * 1001 =
     /// 199.2, which rounds to 199.
     /// </summary>
-    private int GetDefenderAdjustedResource(int currentResouceCount)
+    private int GetDefenderAdjustedResource(int currentResourceCount)
     {
-        int currentBattleResources = 0;
         //We need to look at the round to find the current resource count for the vector vizualization
         //to look at Battle.finaltimeLerp
-        float resource;
         //DEV NOTE: We need to lerp from -1 beacuse its possible to have 0 resources, otherwise they would be the same
-        resource = Mathf.Lerp(-1, currentResouceCount, 10f * Time.deltaTime);
-        currentBattleResources = Mathf.RoundToInt(resource);
-        return currentBattleResources;
+        float resource = Mathf.Lerp(-1, currentResourceCount, 10f * Time.deltaTime);
+        return Mathf.RoundToInt(resource);
     }
 
     private StateExecuteResult ReturnHomeFromBattle()
@@ -908,7 +903,7 @@ public class AutomationBattler : AutomationStateMachine
         Main.GetInstance().GetServer().LoadFullAttackHistory(Main.GetInstance().player.id, (List<AttackHistoryData> attackHistory) =>
         {
             m_attackHistory = attackHistory;
-            FinishedAttackHistroyLoad();
+            FinishedAttackHistoryLoad();
         });
 
         return stateResult;
@@ -956,7 +951,7 @@ public class AutomationBattler : AutomationStateMachine
         return stateResult;
     }
 
-    private void FinishedAttackHistroyLoad()
+    private void FinishedAttackHistoryLoad()
     {
         SetState((int)StateNames.VerifyAttackHistory);
     }

@@ -29,7 +29,7 @@ public class AutomationCampaign : AutomationStateMachine
     /// </summary>
     private int m_currentPermutationIndex = 2;
 
-    private string m_currentScnarioMap = string.Empty;
+    private string m_currentScenarioMap = string.Empty;
 
     public enum StateNames
     {
@@ -75,8 +75,7 @@ public class AutomationCampaign : AutomationStateMachine
     /// </summary>
     void Start()
     {
-        bool startSuccess = true;
-        startSuccess = LoadScenarioData();
+        bool startSuccess = LoadScenarioData();
         // Permutations are built against m_scenarios, so scenarios must load first. The && skips
         // the permutation load when no scenario parsed.
         startSuccess = startSuccess && LoadPermutationData();
@@ -188,9 +187,9 @@ public class AutomationCampaign : AutomationStateMachine
                 m_permutationData[i] = new CampaignPermutationData(nodeList[i], m_scenarios);
             }
         }
-        catch(Exception e1)
+        catch(Exception e)
         {
-            DBG.Log(e1.Message, DBG.LogSeverity.ERROR);
+            DBG.Log(e.Message, DBG.LogSeverity.ERROR);
             success = false;
         }
         return success;
@@ -223,7 +222,7 @@ public class AutomationCampaign : AutomationStateMachine
 
             if (m_currentScenarioIndex < permutation.GetScenarioCounts())
             {
-                m_currentScnarioMap = permutation.GetScenarioName(m_currentScenarioIndex);
+                m_currentScenarioMap = permutation.GetScenarioName(m_currentScenarioIndex);
                 m_currentDeployLoc = permutation.GetScnearioDeployLoc(m_currentScenarioIndex);
                 // Advanced before launch, so once it reaches the count, the next call moves to the
                 // next permutation.
@@ -253,7 +252,7 @@ public class AutomationCampaign : AutomationStateMachine
     private StateExecuteResult LaunchScenario()
     {
         StateExecuteResult results = new StateExecuteResult();
-        Main.GetInstance().StartPredefinedSingleplayMapAttack_PredefinedTroops(m_currentScnarioMap, false, string.Empty);
+        Main.GetInstance().StartPredefinedSingleplayMapAttack_PredefinedTroops(m_currentScenarioMap, false, string.Empty);
         SetState((int)StateNames.PopulateBattleSlots);
         // After launch, steps wait 300 frames instead of 5.
         this.FrameSkips = 300;
@@ -306,9 +305,9 @@ public class AutomationCampaign : AutomationStateMachine
             }
             else
             {
-                GameInputArbitrator inputarb = Main.GetInstance().GameInput;
+                GameInputArbitrator gameInput = Main.GetInstance().GameInput;
                 // Drops one troop per step at the scenario's single deploy location.
-                inputarb.Automation_DoBattleAction(m_currentDeployLoc);
+                gameInput.Automation_DoBattleAction(m_currentDeployLoc);
                 SetState((int)StateNames.DeployTroops);
                 m_battleSlots.CurrentTroopsRemainingInSlot -= 1;
             }
@@ -365,7 +364,7 @@ public class AutomationCampaign : AutomationStateMachine
         // With 3 slots and remove true, 2 remain and the count resets to the new first slot's
         // count. With remove true and 0 or 1 slot the list is emptied and false is returned; with
         // remove false the first slot stays and becomes active, and only an empty list gives false.
-        bool mySlot = true;
+        bool hasActiveWave = true;
         if(m_battleSlots.TroopSlots.Count > (remove ? 1 : 0))
         {
             if(remove)
@@ -375,7 +374,7 @@ public class AutomationCampaign : AutomationStateMachine
             m_battleSlots.CurrentTroopsRemainingInSlot = m_battleSlots.TroopSlots[0].slot.GetCount();
             
             // the hot spot needs to be in a non-deployingMode in order for the next slot to work correctly
-            ((InputHandler)m_battleSlots.TroopSlots[0].slot.GetComponent("InputHandler")).ProcessClicks();
+            m_battleSlots.TroopSlots[0].slot.GetComponent<InputHandler>().ProcessClicks();
         }
         else
         {
@@ -383,9 +382,9 @@ public class AutomationCampaign : AutomationStateMachine
             {
                 m_battleSlots.TroopSlots.RemoveAt(0);
             }
-            mySlot = false;
+            hasActiveWave = false;
         }
-        return mySlot;
+        return hasActiveWave;
     }
 
     private void WriteLogHeaders()
