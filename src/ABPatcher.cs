@@ -87,11 +87,11 @@ public static class ABPatcher {
 		}
 		
 		// string signature indicates nothing has changed in the tree.
-		string sauce = builder.ToString();		
-		if (sauce != signature) {
+		string computedSignature = builder.ToString();		
+		if (computedSignature != signature) {
 			DBG.Log(string.Format("WARNING: DETECTED CLIENT-SIDE MODIFICATION OF EXPERIMENT."), DBG.LogSeverity.WARN);
 		}
-		return sauce == signature;
+		return computedSignature == signature;
 	}
 	
 }

@@ -52,7 +52,7 @@ public static class AssetBundleDownloader {
 	// List of bundles that need to be upgraded
 	public static Dictionary<AssetBundleModel, string> BundlesToUpgrade = new Dictionary<AssetBundleModel, string>();
 	
-	// Callback for bundles beuindl loaded without waiting, i.e. preloading.
+	// Callback for bundles being loaded without waiting, i.e. preloading.
 	private static Action BundleFinishAction = null;
 	
 	/// <summary>
@@ -748,10 +748,10 @@ public static class AssetBundleDownloader {
 		// infer content hash from path; extract hash, e.g.: "abcdefg" from "Hash_Assets/AssetBundles/AssetBundles/X/Y/Z-abcdefg.unity3d"
 		
 		Dictionary<string, AssetBundleModel> remotePathToAssetBundle = new Dictionary<string, AssetBundleModel>();
-		Dictionary<string, AssetBundleModel> assetBundleNameToModle = new Dictionary<string, AssetBundleModel>();
+		Dictionary<string, AssetBundleModel> assetBundleNameToModel = new Dictionary<string, AssetBundleModel>();
 		
 		foreach (AssetBundleModel remoteBundle in remoteBundles._foreach()) {
-			assetBundleNameToModle[remoteBundle.Name] = remoteBundle;
+			assetBundleNameToModel[remoteBundle.Name] = remoteBundle;
 			remotePathToAssetBundle[remoteBundle.LocalPath] = remoteBundle;
 		}
 		
@@ -777,7 +777,7 @@ public static class AssetBundleDownloader {
 				string assetBundlePlusHash = assetBundlePath + assetBundleContentHash;
 				assetBundlePlusHash = assetBundlePlusHash.Replace(Path.DirectorySeparatorChar, '/');
 			
-				if (assetBundleNameToModle.ContainsKey(assetBundlePlusHash))
+				if (assetBundleNameToModel.ContainsKey(assetBundlePlusHash))
 					continue;
 		
 				DBG.Log(String.Format("Deleting non-indexed file: {0}", localFile));
@@ -788,15 +788,15 @@ public static class AssetBundleDownloader {
 					localFilesSet.Remove(localFile);
 					File.Delete(localFile);
 				}  
-				catch(System.Exception ex2) { 
-					DBG.Log("Unable to delete " + localFile + " \n\n" + ex2, DBG.LogSeverity.WARN);
+				catch(System.Exception ex) { 
+					DBG.Log("Unable to delete " + localFile + " \n\n" + ex, DBG.LogSeverity.WARN);
 				}
 					
 				try {
 					AssetBundleCache.Invalidate(assetBundlePlusHash, true);
 				}
-				catch(System.Exception ex3) {
-					DBG.Log("Unable to delete " + localFile + " \n\n" + ex3, DBG.LogSeverity.WARN);
+				catch(System.Exception ex) {
+					DBG.Log("Unable to delete " + localFile + " \n\n" + ex, DBG.LogSeverity.WARN);
 				}
 			}
 		}
@@ -821,18 +821,18 @@ public static class AssetBundleDownloader {
 				
 				// Only bundles still in the index whose path changed between versions are renamed,
 				// upgraded or dropped.
-				if (assetBundleNameToModle.TryGetValue(localBundleRecord.Name, out remoteBundle) && remoteBundle.Path != localBundleRecord.Path) 
+				if (assetBundleNameToModel.TryGetValue(localBundleRecord.Name, out remoteBundle) && remoteBundle.Path != localBundleRecord.Path) 
 				{
 					bool pathExtensionsDiffer = Path.GetExtension(remoteBundle.Path) != Path.GetExtension(localBundleRecord.Path);
 					
 					// This check should have already been done server-side, but double-check just in case.
-				    bool async = localBundleRecord.ContentChecksum == remoteBundle.ContentChecksum;
+				    bool sameContent = localBundleRecord.ContentChecksum == remoteBundle.ContentChecksum;
 					// there are couple of bundles that the async upgrade fails on, 
 					// force the upgrade to be sync instead
 					bool isBlacklisted =  GlobalVars.BundleUpgradeBlacklist.Contains(remoteBundle.Name);
 					// An in-place async upgrade needs a changed extension, an unchanged content
 					// checksum and no blacklist entry.
-					bool isAsyncUpgrade = pathExtensionsDiffer && async && !isBlacklisted;
+					bool isAsyncUpgrade = pathExtensionsDiffer && sameContent && !isBlacklisted;
 					
 					if(isAsyncUpgrade && !StrictDeletion) 
 					{
@@ -894,17 +894,13 @@ public static class AssetBundleDownloader {
 		}
 		
 		// Get bundle update info and remove it from list
-		string desiredPath;
-		AssetBundleModel bundle;
-		string currentPath;
-		
 		// Takes the first key from the dictionary's own order. It is removed before upgrading, so
 		// a skipped or failed bundle is not retried from this list.
 		Dictionary<AssetBundleModel, string>.KeyCollection.Enumerator e = BundlesToUpgrade.Keys.GetEnumerator();
 		e.MoveNext();
-		bundle = e.Current;
-		desiredPath = BundlesToUpgrade[bundle];
-		currentPath = bundle.LocalPath;
+		AssetBundleModel bundle = e.Current;
+		string desiredPath = BundlesToUpgrade[bundle];
+		string currentPath = bundle.LocalPath;
 		e.Dispose();
 		BundlesToUpgrade.Remove(bundle);
 		
@@ -1008,7 +1004,7 @@ public static class AssetBundleDownloader {
 		
 		// True only for Building and Unit bundles. These skip the texture pairing check and must
 		// instead list an "atlas0 material" entry, checked after the loop.
-		bool exceptionThrown = model.type == AssetBundleModel.ContentType.Building || model.type == AssetBundleModel.ContentType.Unit;
+		bool isBuildingOrUnit = model.type == AssetBundleModel.ContentType.Building || model.type == AssetBundleModel.ContentType.Unit;
 		
 		bool isSeparateAlpha = model.Name.StartsWith("UI/image_");
 
@@ -1024,7 +1020,7 @@ public static class AssetBundleDownloader {
 			{
 				assets.Remove(asset.Name);
 				
-				if(asset.Type == LANRATRAAsset.AssetType.Texture && !asset.Name.EndsWith("_SeparateAlpha") && !exceptionThrown)
+				if(asset.Type == LANRATRAAsset.AssetType.Texture && !asset.Name.EndsWith("_SeparateAlpha") && !isBuildingOrUnit)
 				{					
 					// Make sure that SD textures come with HD counterparts. Doesn't work for all textures because of how
 					// SeparateAlpha works, which throws off the 1:1 correspondence.
@@ -1045,7 +1041,7 @@ public static class AssetBundleDownloader {
 			}
 		}
 		
-		if(exceptionThrown)
+		if(isBuildingOrUnit)
 		{
 			//Materials from Elements atlas don't show up in i.Assets for reasons unknow at the time of writing this
 			if (assets.Contains("atlas0 material"))  {
@@ -1070,12 +1066,12 @@ public static class AssetBundleDownloader {
 			if (asset.Type == LANRATRAAsset.AssetType.Texture) {
 				LANRATRATextureAsset texture = bundle.LoadAsset(asset.Name, asset.Type) as LANRATRATextureAsset;
 				
-				int pixelSize = LANRATRATextureAsset.GetBitsPerPixel(texture.Format);
+				int bitsPerPixel = LANRATRATextureAsset.GetBitsPerPixel(texture.Format);
 				int blockWidth = LANRATRATextureAsset.GetBlockWidth(texture.Format);
 				// Bytes in one compressed block. For example, 4 bits per pixel with 4-pixel-wide
 				// blocks gives 4 * 4 * 4 / 8 = 8 bytes, so Data must be at least 8 bytes and a
 				// multiple of 8.
-				int bytesPerBlock = pixelSize * blockWidth * blockWidth / 8;
+				int bytesPerBlock = bitsPerPixel * blockWidth * blockWidth / 8;
 				
 				// Check for an unreasonably small texture
 				if (texture.Data.Length < bytesPerBlock) {

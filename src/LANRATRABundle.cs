@@ -75,7 +75,7 @@ public class LANRATRABundle
 
 	public LANRATRAAsset LoadAsset(string name, LANRATRAAsset.AssetType type)
 	{
-        using (var scopeProfiler = new ScopeProfiler("LoadAsset", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
+        using (new ScopeProfiler("LoadAsset", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
         {
             // Linear scan that returns the first entry matching both type and name. Two assets may
             // share a name if their types differ.
@@ -240,8 +240,8 @@ public class LANRATRATextureAsset : LANRATRAAsset
 	public override bool Load(Stream stream)
 	{
 		BinaryReader reader = new BinaryReader (stream);
-		Width = (int)reader.ReadUInt16 ();
-		Height = (int)reader.ReadUInt16 ();
+		Width = reader.ReadUInt16 ();
+		Height = reader.ReadUInt16 ();
 		MipLevels = reader.ReadByte ();
 		Format = (TextureFormat)reader.ReadByte ();
 		WrapMode = (TextureWrapMode)reader.ReadByte ();
@@ -350,7 +350,7 @@ public class LANRATRATextureAsset : LANRATRAAsset
 	private int CalculateSize()
 	{
 		int bpp = LANRATRATextureAsset.GetBitsPerPixel(Format);
-		int wide = LANRATRATextureAsset.GetBlockWidth(Format);
+		int blockWidth = LANRATRATextureAsset.GetBlockWidth(Format);
 
 		int size = 0;
 
@@ -358,8 +358,8 @@ public class LANRATRATextureAsset : LANRATRAAsset
 		{
 			int div = 1 << i;
 			// The float ceiling keeps small mips at one full block rather than zero.
-			int w = (int)Math.Ceiling((float)Width / div / wide) * wide;
-			int h = (int)Math.Ceiling((float)Height / div / wide) * wide;
+			int w = (int)Math.Ceiling((float)Width / div / blockWidth) * blockWidth;
+			int h = (int)Math.Ceiling((float)Height / div / blockWidth) * blockWidth;
 
 			size += (w * h * bpp) / 8;
 		}
@@ -406,7 +406,7 @@ public class LANRATRASimpleAtlasAsset : LANRATRAAsset
 		{
 			Sprite newSprite = new Sprite ();
 
-			int nameLen = (int)reader.ReadUInt16 ();
+			int nameLen = reader.ReadUInt16 ();
 			newSprite.Name = System.Text.Encoding.UTF8.GetString (reader.ReadBytes (nameLen));
 			// The field order Rect, Border, Padding and x, y, z, w within each must match Save
 			// exactly.
@@ -504,7 +504,7 @@ public class LANRATRAComplexAtlasAsset : LANRATRAAsset
 			// The vertex count is an int32 written before the name. One count covers both the
 			// Positions and the UVs that follow.
 			int vertCount = reader.ReadInt32 ();
-			int nameLen = (int)reader.ReadUInt16 ();
+			int nameLen = reader.ReadUInt16 ();
 			newSprite.Name = System.Text.Encoding.UTF8.GetString (reader.ReadBytes (nameLen));
 
 			newSprite.Positions = new Vector2[vertCount];

@@ -183,16 +183,11 @@ public class OBBChecker : MonoBehaviour
 		if (!Directory.Exists(expansionPath))
 			Directory.CreateDirectory(expansionPath);
 
-		var host = string.Empty;
-                host = SNC_LIVE_OBB_SERVER;
+		var host = SNC_LIVE_OBB_SERVER;
 
+		var obbCompressionPostfix = ScalabilityMgr.GetCompressionType().ToString().ToLower();
 
-
-         var obbFile = string.Empty;
-
-		var obbCompressionPostfix = ((ScalabilityMgr.CompressionType)ScalabilityMgr.GetCompressionType()).ToString().ToLower();
-
-		obbFile = string.Format("main.{0}.{1}.{2}.obb", obb_version, obb_package, obbCompressionPostfix);
+		var obbFile = string.Format("main.{0}.{1}.{2}.obb", obb_version, obb_package, obbCompressionPostfix);
 		
 		Debug.Log("Downloading OBB: " + host + obbFile);
 
