@@ -69,11 +69,11 @@ public class AdMgr
 			return;
 		}
 		
-		bool flag1 = GlobalVars.videoAdsEnabled || GlobalVars.offerWallEnabled;
+		bool adsEnabled = GlobalVars.videoAdsEnabled || GlobalVars.offerWallEnabled;
 		// Needs video ads or the offer wall enabled, and the device must be neither low-end nor
 		// iOS 8.
-		bool flag2 = flag1 && !ScalabilityMgr.IsLowEndDevice () && !Util.IsIOS8 ();
-		if (!flag2) {
+		bool canShowAds = adsEnabled && !ScalabilityMgr.IsLowEndDevice () && !Util.IsIOS8 ();
+		if (!canShowAds) {
 			return;
 		}
 		
@@ -436,8 +436,8 @@ public class AdMgr
 	public static void RewardEarned (string item, int amount, bool offerWall)
 	{
 		DBG.Log ("IRONSOURCE: Server rewards earned");
-		string text = Util.GetInventoryItemDisplayName (item);
-		AdMgr.AdRewardData.item = text;
+		string displayName = Util.GetInventoryItemDisplayName (item);
+		AdMgr.AdRewardData.item = displayName;
 		AdMgr.AdRewardData.amount = amount;
 		AdMgr.AdRewardData.offerWall = offerWall;
 		Analytics.GetEvent<Analytic.FyberEvent> ().RewardReceived (item, amount, offerWall);

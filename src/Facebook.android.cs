@@ -24,7 +24,7 @@ public static class FBExtensions
 	{
 		if( loginCallback != null )
 		{
-			Debug.LogError("[FBExtenstions] Multiple calls not supported");
+			Debug.LogError("[FBExtensions] Multiple calls not supported");
 		}
 
 		FBExtensions.loginCallback = callback;

@@ -18,103 +18,103 @@ public class HelpShiftController
 
 	public void Show()
 	{
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		Main instance = Main.GetInstance();
-		dictionary.Add("uid", instance.pm.GetPlayerID().id.ToString());
-		dictionary.Add("player_level", instance.pm.GetLevel().ToString());
-		dictionary.Add("current_crowns", instance.pm.GetTotalStat(TagEnum.GEMS).ToString());
-		dictionary.Add("alliance_name", instance.pm.GetAllianceName());
-		dictionary.Add("alliance_id", instance.pm.GetClanId2().ToString());
-		dictionary.Add("nation", Tag.GetStringFromTag(instance.pm.GetNation()));
-		dictionary.Add("age", instance.pm.GetAge().ToString());
-		dictionary.Add("paid_user", instance.player.IsPayer.ToString());
-		dictionary.Add("paytier", instance.player.PayTier.ToString());
-		dictionary.Add("payamount", instance.player.PayAmount.ToString());
+		Dictionary<string, object> metadata = new Dictionary<string, object>();
+		Main main = Main.GetInstance();
+		metadata.Add("uid", main.pm.GetPlayerID().id.ToString());
+		metadata.Add("player_level", main.pm.GetLevel().ToString());
+		metadata.Add("current_crowns", main.pm.GetTotalStat(TagEnum.GEMS).ToString());
+		metadata.Add("alliance_name", main.pm.GetAllianceName());
+		metadata.Add("alliance_id", main.pm.GetClanId2().ToString());
+		metadata.Add("nation", Tag.GetStringFromTag(main.pm.GetNation()));
+		metadata.Add("age", main.pm.GetAge().ToString());
+		metadata.Add("paid_user", main.player.IsPayer.ToString());
+		metadata.Add("paytier", main.player.PayTier.ToString());
+		metadata.Add("payamount", main.player.PayAmount.ToString());
 		// Dates the SDK can't get are sent as the text "null" rather than left out.
-		if (instance.player.CreationDate != null)
+		if (main.player.CreationDate != null)
 		{
-			dictionary.Add("install_date", instance.player.CreationDate);
+			metadata.Add("install_date", main.player.CreationDate);
 		}
 		else
 		{
-			dictionary.Add("install_date", "null");
+			metadata.Add("install_date", "null");
 		}
-		if (instance.player.CreationTimestamp > 0L)
+		if (main.player.CreationTimestamp > 0L)
 		{
 			// 2.592e9 ms is 30 days (30 × 86,400,000), so new_player is tagged within a month of
 			// creation and omitted after.
-			double num = (double)(Main.GetUnwarpedTimeMilliseconds() - instance.player.CreationTimestamp);
-			if (num < 2.592E+09)
+			double age = Main.GetUnwarpedTimeMilliseconds() - main.player.CreationTimestamp;
+			if (age < 2.592E+09)
 			{
-				dictionary.Add("new_player", "true");
+				metadata.Add("new_player", "true");
 			}
 		}
-		if (instance.player.LastPaymentDate != null)
+		if (main.player.LastPaymentDate != null)
 		{
-			dictionary.Add("last_purchase_date", instance.player.LastPaymentDate);
+			metadata.Add("last_purchase_date", main.player.LastPaymentDate);
 		}
 		else
 		{
-			dictionary.Add("last_purchase_date", "null");
+			metadata.Add("last_purchase_date", "null");
 		}
-		if (instance.player.EvoStatus != null)
+		if (main.player.EvoStatus != null)
 		{
 			// Evo status names map to ban levels, compared case-insensitively; an unknown or
 			// missing status becomes "none".
-			if (string.Compare(instance.player.EvoStatus, "worm", true) == 0)
+			if (string.Compare(main.player.EvoStatus, "worm", true) == 0)
 			{
-				dictionary.Add("banned_status", "warned");
+				metadata.Add("banned_status", "warned");
 			}
-			else if (string.Compare(instance.player.EvoStatus, "cocoon", true) == 0)
+			else if (string.Compare(main.player.EvoStatus, "cocoon", true) == 0)
 			{
-				dictionary.Add("banned_status", "temporary");
+				metadata.Add("banned_status", "temporary");
 			}
-			else if (string.Compare(instance.player.EvoStatus, "moth", true) == 0)
+			else if (string.Compare(main.player.EvoStatus, "moth", true) == 0)
 			{
-				dictionary.Add("banned_status", "permanent");
+				metadata.Add("banned_status", "permanent");
 			}
 			else
 			{
-				dictionary.Add("banned_status", "none");
+				metadata.Add("banned_status", "none");
 			}
 		}
 		else
 		{
-			dictionary.Add("banned_status", "none");
+			metadata.Add("banned_status", "none");
 		}
-		List<string> list = new List<string>();
-		if (instance.player.IsPayer)
+		List<string> tags = new List<string>();
+		if (main.player.IsPayer)
 		{
-			list.Add("a");
+			tags.Add("a");
 		}
 		// Spend tiers are exclusive, so 150.0 gets only "$100+". A spend below 10 gets no tier
 		// tag.
-		if (instance.player.PayAmount >= 1000.0)
+		if (main.player.PayAmount >= 1000.0)
 		{
-			list.Add("$1000+");
+			tags.Add("$1000+");
 		}
-		else if (instance.player.PayAmount >= 100.0)
+		else if (main.player.PayAmount >= 100.0)
 		{
-			list.Add("$100+");
+			tags.Add("$100+");
 		}
-		else if (instance.player.PayAmount >= 10.0)
+		else if (main.player.PayAmount >= 10.0)
 		{
-			list.Add("$10+");
+			tags.Add("$10+");
 		}
 		// hs-tags is added only if non-empty.
-		if (list.Count > 0)
+		if (tags.Count > 0)
 		{
-			dictionary.Add("hs-tags", list.ToArray());
+			metadata.Add("hs-tags", tags.ToArray());
 		}
-		Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-		dictionary2.Add("enableContactUs", "after_viewing_faqs");
-		dictionary2.Add("showConversationResolutionQuestion", "no");
-		dictionary2.Add("showSearchOnNewConversation", "yes");
-		dictionary2.Add("gotoConversationAfterContactUs", "yes");
-		dictionary2.Add("hs-custom-metadata", dictionary);
+		Dictionary<string, object> config = new Dictionary<string, object>();
+		config.Add("enableContactUs", "after_viewing_faqs");
+		config.Add("showConversationResolutionQuestion", "no");
+		config.Add("showSearchOnNewConversation", "yes");
+		config.Add("gotoConversationAfterContactUs", "yes");
+		config.Add("hs-custom-metadata", metadata);
 		// The identifier reads player.id, while the uid above reads pm's player ID.
-		HelpShiftController.help.setUserIdentifier(instance.player.id.id.ToString());
-		HelpShiftController.help.showFAQs(dictionary2);
+		HelpShiftController.help.setUserIdentifier(main.player.id.id.ToString());
+		HelpShiftController.help.showFAQs(config);
 	}
 
 	public static void onApplicationQuit()
