@@ -21,9 +21,9 @@ public class Blinker2 : MonoBehaviour {
     }
 
     void Update() {
-        for (int child = 0; child < transform.childCount; child++) {
-            Transform child_ = transform.GetChild(child);
-            UpdateChild(child_.gameObject);
+        for (int i = 0; i < transform.childCount; i++) {
+            Transform child = transform.GetChild(i);
+            UpdateChild(child.gameObject);
         }
     }
 
@@ -61,9 +61,9 @@ public class Blinker2 : MonoBehaviour {
     }
 
     void ClearBrightness() {
-        for (int child = 0; child < transform.childCount; child++) {
-            Transform child_ = transform.GetChild(child);
-            Util.ApplyToHierarchy(child_, s_resetBrightness);
+        for (int i = 0; i < transform.childCount; i++) {
+            Transform child = transform.GetChild(i);
+            Util.ApplyToHierarchy(child, s_resetBrightness);
         }
     }
 }

@@ -33,15 +33,15 @@ public class LoadingGlobeWinController : MonoBehaviour
 		this.SetGameObjectActive(true);
 		this.battle.SetActive(true);
 		this.game.SetActive(false);
-		UITweener[] componentsInChildren = this.battle.GetComponentsInChildren<UITweener>();
-		foreach (UITweener uitweener in componentsInChildren)
+		UITweener[] tweens = this.battle.GetComponentsInChildren<UITweener>();
+		foreach (UITweener tween in tweens)
 		{
-			uitweener.PlayReverse();
+			tween.PlayReverse();
 		}
 		// If a leave began less than 2 s ago, the zoom-in starts after 0.5 s instead of 1.5 s.
 		// Both delays come before the 2 s completion step.
-		float num = (!this.isLeavingWorld) ? 1.5f : 0.5f;
-		Util.WaitSeconds(this, num, delegate
+		float zoomInDelay = (!this.isLeavingWorld) ? 1.5f : 0.5f;
+		Util.WaitSeconds(this, zoomInDelay, delegate
 		{
 			if (!GlobalVars.isInStreamingReplayMode)
 			{
@@ -89,10 +89,10 @@ public class LoadingGlobeWinController : MonoBehaviour
 			base.gameObject.GetComponent<Collider>().enabled = true;
 			this.battle.SetActive(true);
 			this.searchingContainer.gameObject.SetActive(!Main.GetInstance().IsInReplay() && !Main.GetInstance().IsInFriendlyBattle());
-			UITweener[] componentsInChildren = this.battle.GetComponentsInChildren<UITweener>();
-			foreach (UITweener uitweener in componentsInChildren)
+			UITweener[] tweens = this.battle.GetComponentsInChildren<UITweener>();
+			foreach (UITweener tween in tweens)
 			{
-				uitweener.PlayForward();
+				tween.PlayForward();
 			}
 		}, null);
 		// isLeavingWorld stays true for 2 s. An EnterWorld overlapping that window zooms in sooner
@@ -129,10 +129,10 @@ public class LoadingGlobeWinController : MonoBehaviour
 			this.game.SetActive(true);
 			this.battle.SetActive(false);
 			WinMgr.GetInstance().loadinGlobeWin.versionLabel.gameObject.SetActive(false);
-			UITweener[] componentsInChildren = this.game.GetComponentsInChildren<UITweener>();
-			foreach (UITweener uitweener in componentsInChildren)
+			UITweener[] tweens = this.game.GetComponentsInChildren<UITweener>();
+			foreach (UITweener tween in tweens)
 			{
-				uitweener.PlayForward();
+				tween.PlayForward();
 			}
 			Util.WaitSeconds(this, 0.75f, delegate
 			{
@@ -163,10 +163,10 @@ public class LoadingGlobeWinController : MonoBehaviour
 		this.game.SetActive(true);
 		this.battle.SetActive(false);
 		WinMgr.GetInstance().CloseUIs(true, true);
-		UITweener[] componentsInChildren = this.game.GetComponentsInChildren<UITweener>();
-		foreach (UITweener uitweener in componentsInChildren)
+		UITweener[] tweens = this.game.GetComponentsInChildren<UITweener>();
+		foreach (UITweener tween in tweens)
 		{
-			uitweener.PlayReverse();
+			tween.PlayReverse();
 		}
 	}
 

@@ -8,14 +8,14 @@ public class LoadingWorldWarWinController : MonoBehaviour
 		this.isEnteringWorld = true;
 		base.gameObject.SetActive(true);
 		this.battle.SetActive(true);
-		UITweener[] componentsInChildren = this.battle.GetComponentsInChildren<UITweener>();
-		foreach (UITweener uitweener in componentsInChildren)
+		UITweener[] tweens = this.battle.GetComponentsInChildren<UITweener>();
+		foreach (UITweener tween in tweens)
 		{
-			uitweener.PlayReverse();
+			tween.PlayReverse();
 		}
 		// A leave begun less than 2 s ago cuts the zoom-in delay from 1.5 s to 0.5 s.
-		float num = (!this.isLeavingWorld) ? 1.5f : 0.5f;
-		Util.WaitSeconds(this, num, delegate
+		float zoomInDelay = (!this.isLeavingWorld) ? 1.5f : 0.5f;
+		Util.WaitSeconds(this, zoomInDelay, delegate
 		{
 			if (!GlobalVars.isInStreamingReplayMode)
 			{
@@ -58,10 +58,10 @@ public class LoadingWorldWarWinController : MonoBehaviour
 		{
 			base.gameObject.GetComponent<Collider>().enabled = true;
 			this.battle.SetActive(true);
-			UITweener[] componentsInChildren = this.battle.GetComponentsInChildren<UITweener>();
-			foreach (UITweener uitweener in componentsInChildren)
+			UITweener[] tweens = this.battle.GetComponentsInChildren<UITweener>();
+			foreach (UITweener tween in tweens)
 			{
-				uitweener.PlayForward();
+				tween.PlayForward();
 			}
 		}, null);
 		Util.WaitSeconds(this, 2f, delegate

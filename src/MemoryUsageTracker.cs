@@ -104,10 +104,10 @@ public class MemoryUsageTracker {
             int pageSize = MemoryMgr.GetPageSize();
             res += "Starting Kernel: " + m_kernelstartingMem*pageSize + "\n";
             foreach (KeyValuePair<string, int> d in m_monosnapshots) {
-                int val = m_monosnapshots[d.Key];
-                res += "M: " + d.Key + " : " + (val-m_monostartingMem) + "\n";
-                int val2 = m_kernelsnapshots[d.Key];
-                res += "K: " + d.Key + " : " + (val2-m_kernelstartingMem)*pageSize + "\n";
+                int monoUsed = m_monosnapshots[d.Key];
+                res += "M: " + d.Key + " : " + (monoUsed-m_monostartingMem) + "\n";
+                int kernelUsed = m_kernelsnapshots[d.Key];
+                res += "K: " + d.Key + " : " + (kernelUsed-m_kernelstartingMem)*pageSize + "\n";
             }
         }
         return res;

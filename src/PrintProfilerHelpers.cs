@@ -25,16 +25,16 @@ public static class PrintProfilerHelpers
 			stringBuilder.AppendLine("[PROFILE] ---------------------------------------------------------------------");
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				string text = stringBuilder.ToString();
-				while (text.Length > 1000)
+				string log = stringBuilder.ToString();
+				while (log.Length > 1000)
 				{
 					// Searches back from index 999, so each chunk ends before a line break and
-					// stays under 1000 characters; starting the rest at num + 1 drops that break.
-					int num = text.LastIndexOf('\n', 999);
-					Debug.Log(text.Substring(0, num));
-					text = text.Substring(num + 1);
+					// stays under 1000 characters; starting the rest at lineEnd + 1 drops that break.
+					int lineEnd = log.LastIndexOf('\n', 999);
+					Debug.Log(log.Substring(0, lineEnd));
+					log = log.Substring(lineEnd + 1);
 				}
-				Debug.Log(text);
+				Debug.Log(log);
 			}
 			else
 			{
